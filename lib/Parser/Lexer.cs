@@ -263,7 +263,7 @@ namespace Essential.Parser
 
 		public void Report(Token token, string message, params object[] args)
 		{
-			_reporter.ReportError(Location(token, token), message, args);
+			_reporter.ReportError(Location(token, token), args.Length == 0 ? message : Format(message, args));
 		}
 
 		public SourceLocation Location(Token first, Token last)

@@ -45,7 +45,11 @@ namespace Essential.Parser
 				else
 				{
 					var template = ParseTemplate(first);
-					if (template != null)
+					if (template == null)
+					{
+						SkipToNextTemplate();
+					}
+					else
 					{
 						if (!names.Add(template.Name))
 						{
@@ -158,6 +162,28 @@ namespace Essential.Parser
 			template.Body = body.ToString();
 			template.Span = Lexer.Span(nameToken, Lexer.Finish(closeToken, TokenKind.Symbol, close));
 			return template;
+		}
+
+		private static readonly Regex TemplateStart = new Regex(@"^\w+\s*\(", RegexOptions.Compiled);
+
+		/// <summary>
+		/// After an error: skips a '&lt;&lt; &gt;&gt;' body and goes on at the next line that
+		/// starts a template.
+		/// </summary>
+		private void SkipToNextTemplate()
+		{
+			while (!Lexer.AtEnd)
+			{
+				if (Lexer.LookingAt("<<"))
+				{
+					while (!Lexer.AtEnd && !Lexer.LookingAt(">>")) Lexer.Step();
+					Lexer.Step(2);
+					continue;
+				}
+				bool lineStart = Lexer.CurrentChar == '\n';
+				Lexer.Step();
+				if (lineStart && TemplateStart.IsMatch(Lexer.Peek(200))) return;
+			}
 		}
 
 		private void Report(Token token, string message, params object[] args)
