@@ -23,15 +23,6 @@ namespace Essential.Editor.CodeCompletion
         Unknow
     }
 
-    public enum EEssentialContext
-    {
-        InitialContext,
-        NameSpaceContext,
-        InstanceContext,
-        IdContext,
-        PropertyValueContext,
-        Unknow
-    }
     /// <summary>
     /// Nesting level worked out from brace balance: global, namespace body, or class body.
     /// </summary>

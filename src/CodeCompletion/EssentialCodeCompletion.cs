@@ -13,13 +13,6 @@ using Essential.Model.EssentialLang;
 
 namespace Essential.Editor.CodeCompletion
 {
-	public enum EEssentialScope
-	{
-		Global,
-		Instance,
-		Namespace
-	}
-
 	public enum EEssentialContext
 	{
 		Unknow,

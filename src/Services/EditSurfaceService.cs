@@ -105,7 +105,7 @@ namespace Essential.Editor.Services
 			if (Editors.ContainsKey(filepath))
 			{
 				IEditorService editor = Editors[filepath];
-				((Form)editor).Focus();
+				((DockContent)editor).Activate();
 				editor.JumpToLocation(line, column);
 				return;
 			}
@@ -118,7 +118,7 @@ namespace Essential.Editor.Services
 			if (Editors.ContainsKey(filepath))
 			{
 				IEditorService editor = Editors[filepath];
-				((Form)editor).Focus();
+				((DockContent)editor).Activate();
 				editor.JumpToIndex(index, length);
 				return;
 			}

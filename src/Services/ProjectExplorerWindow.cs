@@ -261,7 +261,7 @@ namespace Essential.Editor.Services
                     context.Execute();
                 }
             }
-            catch (TransformationInterpreter.TrxRuntimeException)
+            catch (Runtime.TransformationInterpreter.TrxRuntimeException)
             {
                 // Nothing to do: global exception handler shows error dialog.
             }

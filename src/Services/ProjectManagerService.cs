@@ -704,10 +704,7 @@ namespace Essential.Editor.Services
             FileInfo fi = new FileInfo(filePath);
             string fileNameOnly = Path.GetFileNameWithoutExtension(filePath);
             string fileNameAndExtension = fi.Name;
-            // Takes the second segment of the Windows identity name, so a name with no backslash
-            // throws IndexOutOfRangeException here, unlike GetDefaultUser which takes the last
-            // segment.
-            string userName = WindowsIdentity.GetCurrent().Name.Split('\\')[1];
+            string userName = GetDefaultUser();
             switch (fileType) {
                 case "essprj":
                     return string.Format(CultureInfo.InvariantCulture, "<?xml version='1.0' encoding='utf-8' ?>\r\n<EssentialProject xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance'\r\n  Name='{0}' Author='{1}' LastModified='{2}' >\r\n  <Content>\r\n  </Content>\r\n</EssentialProject>\r\n",
