@@ -1,0 +1,65 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Essential.Editor;
+
+namespace Essential.Tests
+{
+	/// <summary>
+	/// Starts the main form as Program does and pumps its messages.
+	/// </summary>
+	internal static class Ui
+	{
+		public static MainForm Start(string projectFile)
+		{
+			var form = new MainForm(projectFile);
+			form.Show();
+			Pump(200);
+			return form;
+		}
+
+		public static void Pump(int milliseconds = 100)
+		{
+			var end = DateTime.Now.AddMilliseconds(milliseconds);
+			do
+			{
+				Application.DoEvents();
+				Thread.Sleep(5);
+			} while (DateTime.Now < end);
+		}
+
+		public static bool WaitFor(Func<bool> condition, int milliseconds = 5000)
+		{
+			var end = DateTime.Now.AddMilliseconds(milliseconds);
+			while (!condition())
+			{
+				if (DateTime.Now > end) return false;
+				Pump(20);
+			}
+			return true;
+		}
+
+		public static void Stop(MainForm form)
+		{
+			form.Close();
+			form.Dispose();
+			Pump(50);
+		}
+
+		public static IEnumerable<T> Find<T>(Control root) where T : Control
+		{
+			foreach (Control child in root.Controls)
+			{
+				if (child is T) yield return (T)child;
+				foreach (var inner in Find<T>(child)) yield return inner;
+			}
+		}
+
+		public static IEnumerable<TreeNode> All(TreeNodeCollection nodes)
+		{
+			return nodes.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(All(n.Nodes)));
+		}
+	}
+}
