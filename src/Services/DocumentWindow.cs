@@ -686,8 +686,10 @@ namespace Essential.Editor.Services
                 if (firstLine)
                 {
                     firstLine = false;
-                    // select from span start to line end
-                    section = lines[i].Substring(sourceSpan.Start.Column - 1);
+                    // select from span start to line end, or to the span end when it ends on this line
+                    section = sourceSpan.Start.Line == sourceSpan.End.Line
+                        ? lines[i].Substring(sourceSpan.Start.Column - 1, sourceSpan.End.Column - sourceSpan.Start.Column)
+                        : lines[i].Substring(sourceSpan.Start.Column - 1);
                     continue;
                 }
 

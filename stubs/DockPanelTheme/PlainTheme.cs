@@ -55,7 +55,7 @@ namespace Essential.Editor.DockPanelTheme
 		private class PlainPaneStrip : DockPaneStripBase
 		{
 			private const int TabHeight = 22;
-			private const int Padding = 8;
+			private const int TabPadding = 8;
 			private bool _refreshing;
 
 			public PlainPaneStrip(DockPane pane)
@@ -70,7 +70,7 @@ namespace Essential.Editor.DockPanelTheme
 				int x = 0;
 				for (int i = 0; i < Tabs.Count; i++)
 				{
-					int width = TextRenderer.MeasureText(Tabs[i].Content.DockHandler.TabText ?? string.Empty, Font).Width + 2 * Padding;
+					int width = TextRenderer.MeasureText(Tabs[i].Content.DockHandler.TabText ?? string.Empty, Font).Width + 2 * TabPadding;
 					if (i == index) return new Rectangle(x, 0, width, TabHeight);
 					x += width;
 				}

@@ -72,7 +72,13 @@ namespace ICSharpCode.TextEditor
 		public TextLocation Position
 		{
 			get { return _textArea.Document.OffsetToPosition(Offset); }
-			set { _textArea.Select(_textArea.Document.PositionToOffset(value), 0); }
+			set
+			{
+				// a caret put at either end of the selection keeps it
+				int offset = _textArea.Document.PositionToOffset(value);
+				int start = _textArea.SelectionStart;
+				if (offset != start && offset != start + _textArea.SelectedLength) _textArea.Select(offset, 0);
+			}
 		}
 
 		public int Line
@@ -104,12 +110,12 @@ namespace ICSharpCode.TextEditor
 
 		public bool HasSomethingSelected
 		{
-			get { return _textArea.SelectionLength > 0; }
+			get { return _textArea.SelectedLength > 0; }
 		}
 
 		public string SelectedText
 		{
-			get { return HasSomethingSelected ? _textArea.Document.GetText(_textArea.SelectionStart, _textArea.SelectionLength) : string.Empty; }
+			get { return HasSomethingSelected ? _textArea.Document.GetText(_textArea.SelectionStart, _textArea.SelectedLength) : string.Empty; }
 		}
 
 		public List<ISelection> SelectionCollection
@@ -123,7 +129,7 @@ namespace ICSharpCode.TextEditor
 					list.Add(new DefaultSelection
 					{
 						StartPosition = document.OffsetToPosition(_textArea.SelectionStart),
-						EndPosition = document.OffsetToPosition(_textArea.SelectionStart + _textArea.SelectionLength)
+						EndPosition = document.OffsetToPosition(_textArea.SelectionStart + _textArea.SelectedLength)
 					});
 				}
 				return list;
@@ -141,7 +147,7 @@ namespace ICSharpCode.TextEditor
 		{
 			if (HasSomethingSelected)
 			{
-				_textArea.ReplaceRange(_textArea.SelectionStart, _textArea.SelectionLength, string.Empty);
+				_textArea.ReplaceRange(_textArea.SelectionStart, _textArea.SelectedLength, string.Empty);
 			}
 		}
 	}
@@ -186,11 +192,20 @@ namespace ICSharpCode.TextEditor
 		internal SyntaxMode Mode { get; set; }
 
 		/// <summary>
+		/// The selection's length in characters of the text (mono's SelectionLength counts line
+		/// breaks differently).
+		/// </summary>
+		internal int SelectedLength
+		{
+			get { return SelectedText.Length; }
+		}
+
+		/// <summary>
 		/// Inserts at the caret, in place of the selection; the caret ends after the text.
 		/// </summary>
 		public void InsertString(string text)
 		{
-			ReplaceRange(SelectionStart, SelectionLength, text);
+			ReplaceRange(SelectionStart, SelectedLength, text);
 		}
 
 		public void InsertChar(char ch)
@@ -241,7 +256,7 @@ namespace ICSharpCode.TextEditor
 		{
 			if (_painting) return;
 			_painting = true;
-			int start = SelectionStart, length = SelectionLength;
+			int start = SelectionStart, length = SelectedLength;
 			try
 			{
 				var text = _document.Text;
@@ -302,7 +317,7 @@ namespace ICSharpCode.TextEditor
 		/// </summary>
 		public void ScrollTo(int line, int column)
 		{
-			int start = TextArea.SelectionStart, length = TextArea.SelectionLength;
+			int start = TextArea.SelectionStart, length = TextArea.SelectedLength;
 			TextArea.Select(Document.PositionToOffset(new TextLocation(column, line)), 0);
 			TextArea.ScrollToCaret();
 			TextArea.Select(start, length);

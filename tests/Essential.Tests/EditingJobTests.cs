@@ -1,0 +1,198 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Essential.Core;
+using Essential.Editor;
+using Essential.Editor.Controls;
+using Essential.Editor.Services;
+using Essential.Model.EssentialLang;
+using ICSharpCode.TextEditor;
+using Xunit;
+
+namespace Essential.Tests
+{
+	public class EditingJobTests : IDisposable
+	{
+		private readonly MainForm _form;
+		private readonly string _dir;
+
+		public EditingJobTests()
+		{
+			var project = SampleProject.Write();
+			_dir = Path.GetDirectoryName(project);
+			_form = Ui.Start(project);
+		}
+
+		public void Dispose()
+		{
+			// lets the background parses end before the windows go
+			Ui.Pump(700);
+			foreach (var window in Ui.Find<TextEditorControl>(_form).Select(e => e.FindForm()).OfType<DocumentWindow>().ToList())
+			{
+				window.SaveFile();
+			}
+			Ui.Stop(_form);
+		}
+
+		private DocumentWindow Open(string file)
+		{
+			_form.ProjectService.OpenFile(file);
+			Ui.Pump();
+			return (DocumentWindow)_form.EditSurface.ActiveDocument;
+		}
+
+		private static TextEditorControl EditorOf(DocumentWindow window)
+		{
+			return (TextEditorControl)window.Editor;
+		}
+
+		private static void PressKey(TextArea area, Keys keys)
+		{
+			typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(area, new object[] { new KeyEventArgs(keys) });
+		}
+
+		[Fact]
+		public void OpenedFileHasItsModeAndFoldings()
+		{
+			var window = Open("Gen.ctl");
+
+			Assert.Equal("Gen.ctl", window.Text);
+			Assert.Equal("ctl", window.Mode);
+			var editor = EditorOf(window);
+			Assert.Equal(SampleProject.Control, editor.Text);
+			Assert.Contains(editor.Document.FoldingManager.FoldMarker, f => f.StartLine == 3 && f.EndLine == 6);
+			// "using" is a keyword of the Trx mode
+			Ui.Pump(300);
+			var area = editor.ActiveTextAreaControl.TextArea;
+			area.Select(0, 1);
+			Assert.Equal(Color.Blue.ToArgb(), area.SelectionColor.ToArgb());
+		}
+
+		[Fact]
+		public void ModelShowsItsInstancesInTheObjectView()
+		{
+			var window = Open("Garage.ess");
+			var tabs = Ui.Find<TabControl>(window).Single();
+			Assert.True(tabs.Visible);
+
+			tabs.SelectedIndex = 1;
+			Ui.Pump();
+
+			var tree = Ui.Find<TreeView>(Ui.Find<ObjectEditor>(window).Single()).Single();
+			var zoe = tree.Nodes.Cast<TreeNode>().Single(n => n.Text == "zoe : Car");
+			Assert.Contains(zoe.Nodes.Cast<TreeNode>(), n => n.Text == "Color = \"red\"");
+			Assert.Equal(new[] { "ann : Person", "zoe : Car", "main : Showroom" }, tree.Nodes.Cast<TreeNode>().Select(n => n.Text));
+			Assert.Equal(2, zoe.Nodes.Cast<TreeNode>().Single(n => n.Text.StartsWith("Wheels")).Nodes.Count);
+		}
+
+		[Fact]
+		public void TypingMarksTheTabAndCtrlSSavesIt()
+		{
+			var window = Open("Cars.meta");
+			var area = EditorOf(window).ActiveTextAreaControl.TextArea;
+			area.Select(0, 0);
+			area.InsertString("// note\r\n");
+
+			Assert.Equal("Cars.meta*", window.Text);
+			PressKey(area, Keys.Control | Keys.S);
+
+			Assert.Equal("Cars.meta", window.Text);
+			Assert.StartsWith("// note\r\nnamespace Cars", File.ReadAllText(Path.Combine(_dir, "Cars.meta")));
+		}
+
+		[Fact]
+		public void SaveAllSavesEveryOpenFile()
+		{
+			var meta = Open("Cars.meta");
+			var stg = Open("CarsText.stg");
+			foreach (var window in new[] { meta, stg })
+			{
+				EditorOf(window).ActiveTextAreaControl.TextArea.InsertString("//x\n");
+			}
+
+			_form.ProjectService.SaveProject();
+
+			Assert.Equal("Cars.meta", meta.Text);
+			Assert.Equal("CarsText.stg", stg.Text);
+			Assert.Contains("//x", File.ReadAllText(Path.Combine(_dir, "Cars.meta")));
+			Assert.Contains("//x", File.ReadAllText(Path.Combine(_dir, "CarsText.stg")));
+		}
+
+		[Fact]
+		public void CutCopyAndPasteActOnTheShownDocument()
+		{
+			Open("Cars.meta");
+			var window = Open("Gen.ctl");
+			var area = EditorOf(window).ActiveTextAreaControl.TextArea;
+			area.Select(0, 5);
+
+			_form.EditSurface.Copy();
+			area.Select(area.TextLength, 0);
+			_form.EditSurface.Paste();
+			Assert.EndsWith("using", EditorOf(window).Text);
+
+			area.Select(0, 6);
+			_form.EditSurface.Cut();
+			Assert.StartsWith("Garage;", EditorOf(window).Text);
+			Assert.Equal("using ", Clipboard.GetText());
+		}
+
+		[Fact]
+		public void BackgroundParseListsErrorsAndUnderlinesThem()
+		{
+			var window = Open("Garage.ess");
+			var editor = EditorOf(window);
+			var list = _form.ErrorWindow.ErrorListView;
+			Assert.True(Ui.WaitFor(() => _form.ModelExplorerWindow.ModelExplorerService.Nodes.Count == 2), "explorer");
+			var area = editor.ActiveTextAreaControl.TextArea;
+			int at = editor.Text.IndexOf("5;");
+			area.Select(at, 1);
+			area.InsertString("\"five\"");
+
+			Assert.True(Ui.WaitFor(() => list.Items.Count == 1), "errors: " + list.Items.Count);
+			Assert.Equal(new[] { "Error", "Value does not fit property 'Doors' of type 'int'", "Garage.ess", "4", "50" },
+				list.Items[0].SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text));
+			Assert.True(Ui.WaitFor(() =>
+			{
+				area.Select(at, 1);
+				return area.SelectionColor.ToArgb() == Color.Red.ToArgb();
+			}));
+
+			area.Select(at, 6);
+			area.InsertString("5");
+			Assert.True(Ui.WaitFor(() => list.Items.Count == 0));
+		}
+
+		[Fact]
+		public void ModelExplorerShowsTheStructureAndSelectsAnElement()
+		{
+			var window = Open("Cars.meta");
+			var explorer = _form.ModelExplorerWindow.ModelExplorerService;
+			Assert.True(Ui.WaitFor(() => explorer.Nodes.Count == 1));
+			var cars = explorer.Nodes[0];
+			Assert.Equal("Cars", cars.Text);
+			var wheel = cars.Nodes.Cast<TreeNode>().Single(n => n.Text == "Wheel");
+			Assert.Equal("Class", wheel.ImageKey);
+
+			_form.EditSurface.JumpToLocation((IModelElement)wheel.Tag);
+
+			Assert.Equal("class Wheel { int Size; }", EditorOf(window).ActiveTextAreaControl.SelectionManager.SelectedText);
+		}
+
+		[Fact]
+		public void SelectTextOnCrLfTextSelectsTheElement()
+		{
+			var text = "namespace Cars\r\n{\r\n    class A\r\n    {\r\n        string Name;\r\n    }\r\n}\r\n";
+			File.WriteAllText(Path.Combine(_dir, "Cars.meta"), text);
+			var window = Open("Cars.meta");
+			var type = EssentialParserTests.Parse(text).Namespaces[0].Types[0];
+
+			window.SelectText(type);
+
+			Assert.Equal("class A\r\n    {\r\n        string Name;\r\n    }", EditorOf(window).ActiveTextAreaControl.SelectionManager.SelectedText);
+		}
+	}
+}
