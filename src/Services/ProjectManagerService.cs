@@ -61,9 +61,12 @@ namespace Essential.Editor.Services
             return ProjectFiles.Keys.ToList();
         }
 
+        /// <summary>
+        /// The text of the file's open editor, else the file on disk.
+        /// </summary>
         public string GetCurrentContentForFile(string file)
         {
-            return EditSurface.GetCurrentContentForFile(file);
+            return EditSurface.GetCurrentContentForFile(file) ?? (System.IO.File.Exists(file) ? System.IO.File.ReadAllText(file) : null);
         }
 
         public bool CloseProject()

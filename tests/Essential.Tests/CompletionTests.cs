@@ -26,11 +26,6 @@ namespace Essential.Tests
 
 		public void Dispose()
 		{
-			Ui.Pump(700);
-			foreach (var window in Ui.Find<TextEditorControl>(_form).Select(e => e.FindForm()).OfType<DocumentWindow>().ToList())
-			{
-				window.SaveFile();
-			}
 			Ui.Stop(_form);
 		}
 

@@ -28,12 +28,6 @@ namespace Essential.Tests
 
 		public void Dispose()
 		{
-			// lets the background parses end before the windows go
-			Ui.Pump(700);
-			foreach (var window in Ui.Find<TextEditorControl>(_form).Select(e => e.FindForm()).OfType<DocumentWindow>().ToList())
-			{
-				window.SaveFile();
-			}
 			Ui.Stop(_form);
 		}
 

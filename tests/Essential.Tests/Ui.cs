@@ -41,8 +41,13 @@ namespace Essential.Tests
 			return true;
 		}
 
+		/// <summary>
+		/// Lets the background parses end, saves what was edited and closes the form.
+		/// </summary>
 		public static void Stop(MainForm form)
 		{
+			Pump(700);
+			form.EditSurface.SaveAll();
 			form.Close();
 			form.Dispose();
 			Pump(50);
