@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using Essential.Editor;
 using Essential.Editor.CodeCompletion;
@@ -69,11 +68,6 @@ namespace Essential.Tests
 			Assert.Equal(context, TrxCodeCompletionProvider.InferCurrentContext(text));
 		}
 
-		private static void PressKey(TextArea area, Keys keys)
-		{
-			typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(area, new object[] { new KeyEventArgs(keys) });
-		}
-
 		/// <summary>
 		/// Writes the text into a project file, opens it, puts the caret at the end and presses
 		/// Ctrl+Space as a user does.
@@ -86,10 +80,10 @@ namespace Essential.Tests
 			var editor = (TextEditorControl)_form.EditSurface.ActiveDocument.Editor;
 			var area = editor.ActiveTextAreaControl.TextArea;
 			area.Select(text.Length, 0);
-			PressKey(area, Keys.Control | Keys.Space);
+			Ui.PressKey(area, Keys.Control | Keys.Space);
 			var window = Ui.Find<CodeCompletionWindow>(editor).Single();
 			window.SelectedIndex = choose(window);
-			PressKey(area, Keys.Enter);
+			Ui.PressKey(area, Keys.Enter);
 			return area;
 		}
 

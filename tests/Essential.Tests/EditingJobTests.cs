@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using Essential.Core;
 using Essential.Editor;
@@ -41,11 +40,6 @@ namespace Essential.Tests
 		private static TextEditorControl EditorOf(DocumentWindow window)
 		{
 			return (TextEditorControl)window.Editor;
-		}
-
-		private static void PressKey(TextArea area, Keys keys)
-		{
-			typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(area, new object[] { new KeyEventArgs(keys) });
 		}
 
 		[Fact]
@@ -91,7 +85,7 @@ namespace Essential.Tests
 			area.InsertString("// note\r\n");
 
 			Assert.Equal("Cars.meta*", window.Text);
-			PressKey(area, Keys.Control | Keys.S);
+			Ui.PressKey(area, Keys.Control | Keys.S);
 
 			Assert.Equal("Cars.meta", window.Text);
 			Assert.StartsWith("// note\r\nnamespace Cars", File.ReadAllText(Path.Combine(_dir, "Cars.meta")));

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Essential.Core.Services;
 using Essential.Editor;
@@ -147,6 +148,13 @@ namespace Essential.Tests
 			var row = list.Items[0];
 			Assert.Equal(new[] { "Error", "Missing compulsory property 'Name' in instance 'ann'", "Garage.ess", "3", "3" },
 				row.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text));
+
+			row.Selected = true;
+			typeof(Control).GetMethod("OnMouseDoubleClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(list, new object[] { new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0) });
+			Ui.Pump();
+			var caret = ((ICSharpCode.TextEditor.TextEditorControl)_form.EditSurface.ActiveDocument.Editor).ActiveTextAreaControl.Caret;
+			Assert.Equal(2, caret.Line);
+			Assert.Equal(2, caret.Column);
 		}
 
 		[Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Essential.Editor;
@@ -51,6 +52,14 @@ namespace Essential.Tests
 			form.Close();
 			form.Dispose();
 			Pump(50);
+		}
+
+		/// <summary>
+		/// A key pressed in a text area, as its KeyDown handlers see it.
+		/// </summary>
+		public static void PressKey(Control area, Keys keys)
+		{
+			typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(area, new object[] { new KeyEventArgs(keys) });
 		}
 
 		public static IEnumerable<T> Find<T>(Control root) where T : Control
