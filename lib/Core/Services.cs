@@ -63,8 +63,6 @@ namespace Essential.Core.Services
 		void Clear();
 
 		IModel Parse(string file, string content, IEditorService editorService);
-
-		IModel Parse(string file, IErrorReporter errorReporter);
 	}
 
 	public interface IEditorService
@@ -100,17 +98,11 @@ namespace Essential.Core.Services
 
 	public interface IEditSurfaceService
 	{
-		IEditorService ActiveDocument { get; }
-
 		void SaveAll();
 
 		string SaveCurrentEditingFile();
 
 		string GetCurrentContentForFile(string file);
-
-		void RegisterWindow(object form, string uniqueId);
-
-		void OpenFile(string filepath);
 
 		void OpenFileAndGoto(string filepath, int line, int column);
 

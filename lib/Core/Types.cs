@@ -7,8 +7,6 @@ namespace Essential.Core.Types
 	/// </summary>
 	public interface ICompositeType
 	{
-		string FullTypeName { get; }
-
 		IList<IProperty> TypeDefinitions { get; }
 	}
 

@@ -52,7 +52,7 @@ namespace Essential.Runtime
 			}
 		}
 
-		public string GetFullPath(string file)
+		private string GetFullPath(string file)
 		{
 			if (!Path.IsPathRooted(file) && _project != null && _project.LoadFromDirectory != null)
 			{
@@ -61,7 +61,7 @@ namespace Essential.Runtime
 			return Path.GetFullPath(file);
 		}
 
-		public IEnumerable<string> ProjectFiles()
+		private IEnumerable<string> ProjectFiles()
 		{
 			if (_project == null || _project.Content == null || _project.Content.File == null)
 			{
@@ -137,7 +137,7 @@ namespace Essential.Runtime
 			return reporter.ErrorCount > errorsBefore ? null : model;
 		}
 
-		public IList<IModel> AllModels()
+		private IList<IModel> AllModels()
 		{
 			return ProjectFiles().Select(LocateModel).Where(m => m != null).ToList();
 		}
@@ -244,7 +244,7 @@ namespace Essential.Runtime
 		/// The namespaces a name in the given file and namespace can be found in: its own, then the
 		/// file's 'using' and 'extends' namespaces.
 		/// </summary>
-		public IList<string> VisibleNamespaces(ModelElement element)
+		private IList<string> VisibleNamespaces(ModelElement element)
 		{
 			var names = new List<string> { element.ElementInfo.Namespace };
 			var file = AllModels().OfType<EssentialFile>().FirstOrDefault(f => f.FileName == element.FileName);
@@ -255,7 +255,7 @@ namespace Essential.Runtime
 		/// <summary>
 		/// The class or enum a type name written in the given element stands for, or null.
 		/// </summary>
-		public ModelElement ResolveType(string typeName, ModelElement context)
+		private ModelElement ResolveType(string typeName, ModelElement context)
 		{
 			var found = LocateModelElementByName<ModelElement>(typeName, VisibleNamespaces(context))
 				.FirstOrDefault(e => e is TypeDef || e is EnumDef);
@@ -268,7 +268,7 @@ namespace Essential.Runtime
 			if (type == null) return null;
 			var properties = new List<IProperty>();
 			AddProperties(type, includeInherited, properties, new HashSet<TypeDef>());
-			return new CompositeType { FullTypeName = qualifiedName, TypeDefinitions = properties };
+			return new CompositeType { TypeDefinitions = properties };
 		}
 
 		private void AddProperties(TypeDef type, bool includeInherited, List<IProperty> properties, HashSet<TypeDef> seen)
@@ -292,8 +292,6 @@ namespace Essential.Runtime
 
 		private class CompositeType : ICompositeType
 		{
-			public string FullTypeName { get; set; }
-
 			public IList<IProperty> TypeDefinitions { get; set; }
 		}
 	}

@@ -33,10 +33,7 @@ namespace ICSharpCode.TextEditor.Document
 	{
 		public DocumentEventArgs(IDocument document)
 		{
-			Document = document;
 		}
-
-		public IDocument Document { get; private set; }
 	}
 
 	public interface IDocument
@@ -163,8 +160,6 @@ namespace ICSharpCode.TextEditor.Document
 
 	public enum TextMarkerType
 	{
-		SolidBlock,
-		Underlined,
 		WaveLine
 	}
 
@@ -274,8 +269,7 @@ namespace ICSharpCode.TextEditor.Document
 	public enum IndentStyle
 	{
 		None,
-		Auto,
-		Smart
+		Auto
 	}
 
 	public interface ITextEditorProperties

@@ -27,32 +27,27 @@ namespace ICSharpCode.TextEditor
 
 	public enum TextAreaUpdateType
 	{
-		WholeTextArea,
-		SingleLine
+		WholeTextArea
 	}
 
+	/// <summary>
+	/// A request to paint the text area again.
+	/// </summary>
 	public class TextAreaUpdate
 	{
 		public TextAreaUpdate(TextAreaUpdateType type)
 		{
-			TextAreaUpdateType = type;
 		}
-
-		public TextAreaUpdateType TextAreaUpdateType { get; private set; }
 	}
 
 	public interface ISelection
 	{
 		TextLocation StartPosition { get; }
-
-		TextLocation EndPosition { get; }
 	}
 
 	internal class DefaultSelection : ISelection
 	{
 		public TextLocation StartPosition { get; set; }
-
-		public TextLocation EndPosition { get; set; }
 	}
 
 	public class Caret
@@ -126,11 +121,7 @@ namespace ICSharpCode.TextEditor
 				if (HasSomethingSelected)
 				{
 					var document = _textArea.Document;
-					list.Add(new DefaultSelection
-					{
-						StartPosition = document.OffsetToPosition(_textArea.SelectionStart),
-						EndPosition = document.OffsetToPosition(_textArea.SelectionStart + _textArea.SelectedLength)
-					});
+					list.Add(new DefaultSelection { StartPosition = document.OffsetToPosition(_textArea.SelectionStart) });
 				}
 				return list;
 			}
