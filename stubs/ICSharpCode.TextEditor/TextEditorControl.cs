@@ -211,12 +211,16 @@ namespace ICSharpCode.TextEditor
 			Select(offset + text.Length, 0);
 		}
 
+		/// <summary>
+		/// Colouring is no change of the text: listeners hear only of edits, after the document
+		/// has taken them.
+		/// </summary>
 		protected override void OnTextChanged(EventArgs e)
 		{
-			base.OnTextChanged(e);
 			if (_painting) return;
 			_document.TextAreaChanged(Text);
 			RequestRepaint();
+			base.OnTextChanged(e);
 		}
 
 		/// <summary>
