@@ -133,6 +133,22 @@ namespace Essential.Tests
 		}
 
 		[Fact]
+		public void TypingNarrowsTheListAndEscapeClosesIt()
+		{
+			Complete("Gen.ctl", "namespace Gen {\n  transformation Main() {\n    ", w =>
+			{
+				var area = ((TextEditorControl)w.Parent).ActiveTextAreaControl.TextArea;
+				area.InsertString("fo");
+				Ui.Pump(400);
+				Assert.Equal(new[] { "foreach" }, w.Items.Cast<object>().Select(i => i.ToString()));
+				Assert.NotNull(w.Parent);
+				Ui.PressKey(area, Keys.Escape);
+				Assert.Null(w.Parent);
+				return 0;
+			});
+		}
+
+		[Fact]
 		public void InstancesAndParametersAreOfferedInExpressions()
 		{
 			File.WriteAllText(Path.Combine(_dir, "Gen.ctl"), SampleProject.Control);
