@@ -46,8 +46,9 @@ namespace ICSharpCode.TextEditor.Gui.CompletionWindow
 	}
 
 	/// <summary>
-	/// A list over the editor at the caret. The editor keeps the focus: typing narrows the list,
-	/// Up and Down choose, Enter, Tab, a double-click or an insertion key insert, Escape or
+	/// A list over the editor at the caret. The editor keeps the focus: typing narrows the list to
+	/// the items that start with the typed word (case counts) and closes it when none does, Up and
+	/// Down choose, Enter, Tab, a double-click or an insertion key insert, Escape or
 	/// leaving the editor closes it.
 	/// </summary>
 	public class CodeCompletionWindow : ListBox
@@ -110,7 +111,7 @@ namespace ICSharpCode.TextEditor.Gui.CompletionWindow
 		private void Filter(string prefix)
 		{
 			Items.Clear();
-			foreach (var item in _data.Where(d => d.Text.StartsWith(prefix, StringComparison.OrdinalIgnoreCase)))
+			foreach (var item in _data.Where(d => d.Text.StartsWith(prefix, StringComparison.Ordinal)))
 			{
 				Items.Add(new Entry(item));
 			}
@@ -192,17 +193,20 @@ namespace ICSharpCode.TextEditor.Gui.CompletionWindow
 		}
 
 		/// <summary>
-		/// Takes back what was typed since the list opened and lets the provider insert the item.
+		/// Takes back the word typed since the list opened (the opening character stays) and lets
+		/// the provider insert the item at its start; a selection still held is left for the
+		/// insertion to replace.
 		/// </summary>
 		private void Insert(char key)
 		{
 			var entry = SelectedItem as Entry;
 			int caret = _textArea.SelectionStart;
+			var typed = Typed() ?? string.Empty;
 			Close();
 			if (entry == null) return;
-			_textArea.Select(_openOffset, Math.Max(0, caret - _openOffset));
-			_textArea.SelectedText = string.Empty;
-			_provider.InsertAction(entry.Data, _textArea, _openOffset + 1, key);
+			int start = caret - typed.Length;
+			if (typed.Length > 0) _textArea.ReplaceRange(start, typed.Length, string.Empty);
+			_provider.InsertAction(entry.Data, _textArea, start + 1, key);
 		}
 
 		private void Close()

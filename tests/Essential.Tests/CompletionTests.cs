@@ -165,5 +165,49 @@ namespace Essential.Tests
 			Assert.Contains("Main", names);
 			Assert.Contains("Garage", names);
 		}
+
+		/// <summary>
+		/// Opens the file with the text, puts the caret at its end and selects the last
+		/// selectLength characters.
+		/// </summary>
+		private TextArea Open(string file, string text, int selectLength = 0)
+		{
+			File.WriteAllText(Path.Combine(_dir, file), text);
+			_form.ProjectService.OpenFile(file);
+			Ui.Pump();
+			var area = ((TextEditorControl)_form.EditSurface.ActiveDocument.Editor).ActiveTextAreaControl.TextArea;
+			area.Select(text.Length - selectLength, selectLength);
+			return area;
+		}
+
+		[Fact]
+		public void APickAfterTheDotReplacesOnlyTheWordTypedAfterIt()
+		{
+			var area = Open("Gen.ctl", "namespace Gen {\n  transformation Main() {\n    x = CarsText");
+			var editor = (TextEditorControl)_form.EditSurface.ActiveDocument.Editor;
+			Ui.PressKey(area, Keys.OemPeriod);
+			area.InsertString(".Ca");
+			var window = Ui.Find<CodeCompletionWindow>(editor).Single();
+			Assert.Equal("Cars", window.SelectedItem.ToString());
+			Ui.PressKey(area, Keys.Enter);
+			Assert.EndsWith("x = CarsText.Cars", area.Text);
+
+			// a word that no item starts with, in its case, closes the list: the key after it is typed
+			Ui.PressKey(area, Keys.OemPeriod);
+			area.InsertString(".car");
+			Assert.Empty(Ui.Find<CodeCompletionWindow>(editor));
+		}
+
+		[Fact]
+		public void APickReplacesTheSelectedPlaceholder()
+		{
+			var area = Open("Garage.ess", "using namespace", "namespace".Length);
+			Ui.PressKey(area, Keys.Control | Keys.Space);
+			var window = Ui.Find<CodeCompletionWindow>((TextEditorControl)_form.EditSurface.ActiveDocument.Editor).Single();
+			window.SelectedIndex = Item("Cars")(window);
+			Ui.PressKey(area, Keys.Enter);
+
+			Assert.Equal("using Cars", area.Text);
+		}
 	}
 }
