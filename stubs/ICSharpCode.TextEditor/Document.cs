@@ -258,11 +258,14 @@ namespace ICSharpCode.TextEditor.Document
 
 		public List<FoldMarker> FoldMarker { get; private set; }
 
+		internal event EventHandler FoldingsChanged;
+
 		public void UpdateFoldings(string fileName, object parseInfo)
 		{
 			FoldMarker = FoldingStrategy == null
 				? new List<FoldMarker>()
 				: FoldingStrategy.GenerateFoldMarkers(_document, fileName, parseInfo) ?? new List<FoldMarker>();
+			if (FoldingsChanged != null) FoldingsChanged(this, EventArgs.Empty);
 		}
 	}
 

@@ -282,12 +282,62 @@ namespace ICSharpCode.TextEditor
 		}
 	}
 
+	/// <summary>
+	/// The narrow margin left of the text: a box at the first line of each fold region and a line
+	/// down to its last line. Regions are shown, not collapsed.
+	/// </summary>
+	internal class FoldMargin : Control
+	{
+		private readonly TextArea _textArea;
+
+		public FoldMargin(TextArea textArea)
+		{
+			_textArea = textArea;
+			Width = 14;
+			BackColor = SystemColors.Window;
+			SetStyle(ControlStyles.OptimizedDoubleBuffer | ControlStyles.AllPaintingInWmPaint | ControlStyles.UserPaint, true);
+			textArea.Document.FoldingManager.FoldingsChanged += (s, e) => Invalidate();
+			textArea.VScroll += (s, e) => Invalidate();
+			textArea.Resize += (s, e) => Invalidate();
+		}
+
+		protected override void OnPaint(PaintEventArgs e)
+		{
+			base.OnPaint(e);
+			int lineHeight = _textArea.Font.Height, middle = Width / 2;
+			var folds = _textArea.Document.FoldingManager.FoldMarker;
+			using (var pen = new Pen(SystemColors.GrayText))
+			{
+				// the lines first, so that the boxes of inner regions lie over the outer lines
+				foreach (var fold in folds)
+				{
+					int bottom = LineTop(fold.EndLine) + lineHeight / 2;
+					e.Graphics.DrawLine(pen, middle, LineTop(fold.StartLine) + lineHeight / 2, middle, bottom);
+					e.Graphics.DrawLine(pen, middle, bottom, Width - 2, bottom);
+				}
+				foreach (var fold in folds)
+				{
+					var box = new Rectangle(middle - 4, LineTop(fold.StartLine) + (lineHeight - 8) / 2, 8, 8);
+					e.Graphics.FillRectangle(SystemBrushes.Window, box);
+					e.Graphics.DrawRectangle(pen, box);
+					e.Graphics.DrawLine(pen, box.Left + 2, box.Top + 4, box.Right - 2, box.Top + 4);
+				}
+			}
+		}
+
+		private int LineTop(int line)
+		{
+			return _textArea.GetPositionFromCharIndex(_textArea.Document.PositionToOffset(new TextLocation(0, line))).Y;
+		}
+	}
+
 	public class TextAreaControl : Panel
 	{
 		internal TextAreaControl()
 		{
 			TextArea = new TextArea { Dock = DockStyle.Fill };
 			Controls.Add(TextArea);
+			Controls.Add(new FoldMargin(TextArea) { Dock = DockStyle.Left });
 		}
 
 		public TextArea TextArea { get; private set; }

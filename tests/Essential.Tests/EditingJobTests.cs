@@ -51,7 +51,8 @@ namespace Essential.Tests
 			Assert.Equal("ctl", window.Mode);
 			var editor = EditorOf(window);
 			Assert.Equal(SampleProject.Control, editor.Text);
-			Assert.Contains(editor.Document.FoldingManager.FoldMarker, f => f.StartLine == 3 && f.EndLine == 6);
+			// a line with "} }" closes two blocks: the foreach ends on line 5, the namespace on line 7
+			Assert.Equal(new[] { "3-5", "2-6", "1-7" }, editor.Document.FoldingManager.FoldMarker.Select(f => f.StartLine + "-" + f.EndLine));
 			// "using" is a keyword of the Trx mode
 			Ui.Pump(300);
 			var area = editor.ActiveTextAreaControl.TextArea;

@@ -22,26 +22,24 @@ namespace Essential.Editor.Services.FoldingStrategies
                 {
                     var text = document.GetText(document.GetLineSegment(i));
 
-                    // A line holding several braces pushes only one entry, so counts per line are
-                    // not balanced.
-                    if (text.Trim().Contains("{"))
+                    // Each brace of the line counts, so a line such as "} }" closes two blocks.
+                    for (int column = 0; column < text.Length; column++)
                     {
-                        startOffset = i;
-                        stack.Push(startOffset);
-                    }
-                    if (text.Trim().Contains("}"))
-                    {
-                        int endOffset = text.IndexOf('}');
-                        if (stack.Count > 0)
+                        if (text[column] == '{')
+                        {
+                            startOffset = i;
+                            stack.Push(startOffset);
+                        }
+                        if (text[column] == '}' && stack.Count > 0)
                         {
                             startOffset = stack.Pop();
-                            // A line holding both braces still pops its entry but adds no fold, so
-                            // one-line blocks never fold.
-                            if (!text.Contains('{') || !text.Contains('}'))
+                            // A block opened and closed on one line adds no fold, so one-line
+                            // blocks never fold.
+                            if (startOffset != i)
                             {
                                 // The fold starts at the end of the opening line and ends at the
-                                // column of the first closing brace.
-                                foldings.Add(new FoldMarker(document, startOffset, document.GetLineSegment(startOffset).Length, i, endOffset));
+                                // column of its closing brace.
+                                foldings.Add(new FoldMarker(document, startOffset, document.GetLineSegment(startOffset).Length, i, column));
                             }
                         }
                     }
