@@ -65,12 +65,22 @@ namespace Essential.Editor.DockPanelTheme
 				Font = SystemFonts.MenuFont;
 			}
 
+			/// <summary>
+			/// Tabs that do not fit side by side shrink to share the strip's width.
+			/// </summary>
 			private Rectangle TabRectangle(int index)
 			{
+				var widths = new int[Tabs.Count];
+				int total = 0;
+				for (int i = 0; i < Tabs.Count; i++)
+				{
+					widths[i] = TextRenderer.MeasureText(Tabs[i].Content.DockHandler.TabText ?? string.Empty, Font).Width + 2 * TabPadding;
+					total += widths[i];
+				}
 				int x = 0;
 				for (int i = 0; i < Tabs.Count; i++)
 				{
-					int width = TextRenderer.MeasureText(Tabs[i].Content.DockHandler.TabText ?? string.Empty, Font).Width + 2 * TabPadding;
+					int width = total > Width && Width > 0 ? widths[i] * Width / total : widths[i];
 					if (i == index) return new Rectangle(x, 0, width, TabHeight);
 					x += width;
 				}
@@ -123,9 +133,19 @@ namespace Essential.Editor.DockPanelTheme
 						e.Graphics.FillRectangle(brush, bounds);
 					}
 					e.Graphics.DrawRectangle(SystemPens.ControlDark, bounds.X, bounds.Y, bounds.Width - 1, bounds.Height - 1);
-					TextRenderer.DrawText(e.Graphics, content.DockHandler.TabText, Font, bounds, SystemColors.ControlText,
+					TextRenderer.DrawText(e.Graphics, Shorten(content.DockHandler.TabText ?? string.Empty, bounds.Width - TabPadding), Font, bounds, SystemColors.ControlText,
 						TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.SingleLine);
 				}
+			}
+
+			/// <summary>
+			/// The text as it fits the width: a shrunk tab's text ends in "...".
+			/// </summary>
+			private string Shorten(string text, int width)
+			{
+				if (TextRenderer.MeasureText(text, Font).Width <= width) return text;
+				while (text.Length > 1 && TextRenderer.MeasureText(text + "...", Font).Width > width) text = text.Substring(0, text.Length - 1);
+				return text + "...";
 			}
 
 			protected override void OnRefreshChanges()
