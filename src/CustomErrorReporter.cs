@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Windows.Forms;
 using Essential.Core;
 using Essential.Core.Services;
@@ -150,10 +151,11 @@ namespace Essential.Editor
 					ListViewControl.Items.Add(lvi);
 
 					// Line and column are 1-based, so zero means no position and no marker is
-					// drawn.
+					// drawn. A marker goes only into the editor of the file that the error is in.
 					if (Editor != null
 						&& errorInformation.Location.Span.Start.Column != 0
-						&& errorInformation.Location.Span.Start.Line != 0)
+						&& errorInformation.Location.Span.Start.Line != 0
+						&& IsFileOfEditor(errorInformation.Location.FileName ?? errorInformation.SourceFileName))
 					{
 						// The editor counts from 0: line 3, column 5 maps to TextLocation(4, 2).
 						var startOffset = Editor.Document.PositionToOffset(
@@ -177,6 +179,12 @@ namespace Essential.Editor
 				Logger.Log(e);
 				Console.WriteLine("Error showing error: " + e);
 			}
+		}
+
+		private bool IsFileOfEditor(string fileName)
+		{
+			var document = Editor.FindForm() as IEditorService;
+			return document != null && fileName != null && Path.GetFullPath(document.FilePath) == Path.GetFullPath(fileName);
 		}
 
 		public void ShowError(Exception ex)

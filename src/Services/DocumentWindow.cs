@@ -153,6 +153,13 @@ namespace Essential.Editor.Services
 
             _editSurface.CreateContainerForEditor(fi.Name, fi.FullName, this);
 
+            // Under mono a docked document never raises Activated; the panel's change of active
+            // document does what the Activated handler would.
+            DockPanel panel = DockPanel;
+            EventHandler activeDocumentChanged = (sender, e) => { if (panel.ActiveDocument == this) DocumentWindowActivated(sender, e); };
+            panel.ActiveDocumentChanged += activeDocumentChanged;
+            FormClosed += (sender, e) => panel.ActiveDocumentChanged -= activeDocumentChanged;
+
             // This must run after CreateEditor, because it hooks KeyDown on the editor's active
             // text area.
             EnableCodeCompletion();

@@ -239,12 +239,11 @@ namespace Essential.Editor.Services
 					ModelInfoBuilder.BuildModel(saEssential);
 					
 					data.ModelExplorer.Update(data.FileName, saEssential);
-				} else if (Utils.IsStgTemplateFile(data.FileName)) {
+				} else if (Utils.IsTemplateFile(data.FileName)) {
 					saGroup = data.Parser.Parse(data.FileName, data.Input, data.ErrorReporter) as STGroup;
 					ModelInfoBuilder.BuildModel(saGroup);
 					
 					data.ModelExplorer.Update(data.FileName, saGroup);
-                } else if (Utils.IsStaTemplateFile(data.FileName)) {
                 } else if (Utils.IsControlFile(data.FileName) || Utils.IsTransformationFile(data.FileName)) {
                     saTransformation = data.Parser.Parse(data.FileName, data.Input, data.ErrorReporter) 
                         as TransformationFile;

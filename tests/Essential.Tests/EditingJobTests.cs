@@ -156,6 +156,51 @@ namespace Essential.Tests
 		}
 
 		[Fact]
+		public void TheActiveDocumentIsParsedAgainWhenTabsSwitch()
+		{
+			File.WriteAllText(Path.Combine(_dir, "Garage.ess"), SampleProject.Model.Replace("Doors = 5;", "Doors = \"five\";"));
+			var explorer = _form.ModelExplorerWindow.ModelExplorerService;
+			var list = _form.ErrorWindow.ErrorListView;
+			// a parse requested while another file's parse runs is dropped: each open waits for the last
+			Open("Cars.meta");
+			Assert.True(Ui.WaitFor(() => explorer.Nodes.Count == 1));
+			Ui.Pump(400);
+			Open("Garage.ess");
+			Assert.True(Ui.WaitFor(() => explorer.Nodes.Count == 2 && list.Items.Count == 1));
+			Ui.Pump(400);
+
+			_form.ProjectService.OpenFile("Cars.meta");
+
+			Assert.True(Ui.WaitFor(() => explorer.Nodes.Count == 1 && explorer.Nodes[0].Text == "Cars" && list.Items.Count == 0));
+		}
+
+		[Fact]
+		public void ValidationUnderlinesNoErrorOfAnotherFile()
+		{
+			var area = EditorOf(Open("Cars.meta")).ActiveTextAreaControl.TextArea;
+			File.WriteAllText(Path.Combine(_dir, "Garage.ess"), SampleProject.Model.Replace("Doors = 5;", "Doors = \"five\";"));
+
+			Assert.False(_form.ProjectService.ValidateProject());
+			Assert.True(Ui.WaitFor(() => _form.ErrorWindow.ErrorListView.Items.Count == 1));
+			Ui.Pump(400);
+
+			// the error is at line 4, column 50 of Garage.ess
+			area.Select(area.Document.PositionToOffset(new TextLocation(49, 3)), 1);
+			Assert.NotEqual(Color.Red.ToArgb(), area.SelectionColor.ToArgb());
+		}
+
+		[Fact]
+		public void StaTemplateFileIsParsedInTheBackground()
+		{
+			File.WriteAllText(Path.Combine(_dir, "Notes.sta"), "group Notes;\nbroken( ::= oops\n");
+			Open("Notes.sta");
+			var list = _form.ErrorWindow.ErrorListView;
+
+			Assert.True(Ui.WaitFor(() => list.Items.Count == 1));
+			Assert.Equal("')' expected", list.Items[0].SubItems[1].Text);
+		}
+
+		[Fact]
 		public void ModelExplorerShowsTheStructureAndSelectsAnElement()
 		{
 			var window = Open("Cars.meta");
