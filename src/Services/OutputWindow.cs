@@ -38,7 +38,7 @@ namespace Essential.Editor.Services
 			tscboBuffers.Items.Add("Full Validation");
 			tscboBuffers.Items.Add("Generation");
 			tscboBuffers.SelectedIndex = 0;
-			txtOutput.Text = _buffers[EOutputMessageSource.Application].ToString();
+			SetText(_buffers[EOutputMessageSource.Application].ToString());
 			_activeSource = EOutputMessageSource.Application;
 		}
 
@@ -54,7 +54,7 @@ namespace Essential.Editor.Services
 					_buffers[_activeSource] = new StringBuilder(txtOutput.Text);
 					_activeSource = value;
 					_sb = _buffers[value];
-					txtOutput.Text = _sb.ToString();
+					SetText(_sb.ToString());
 					// Setting the index raises SelectedIndexChanged; the flag stops the handler
 					// from setting ActiveSource again while this setter runs.
 					_preventEventFlag = true;
@@ -81,7 +81,7 @@ namespace Essential.Editor.Services
 			// becomes active.
 			if (source == ActiveSource)
 			{
-				txtOutput.Text = _sb.ToString();
+				SetText(_sb.ToString());
 			}
 		}
 
@@ -94,17 +94,25 @@ namespace Essential.Editor.Services
 		public void Clear()
 		{
 			_sb = new StringBuilder();
-			txtOutput.Text = string.Empty;
+			SetText(string.Empty);
 			// Only the active log is emptied; the other logs keep their text.
 			_buffers[ActiveSource] = _sb;
 		}
 
 		public void ScrollToEnd()
 		{
-			// SendKeys goes to the focused control, so the box must have focus before Ctrl+End is
-			// sent.
-			txtOutput.Focus();
-			SendKeys.Send("^{END}");
+			txtOutput.Select(txtOutput.TextLength, 0);
+			txtOutput.ScrollToCaret();
+		}
+
+		/// <summary>
+		/// Mono's TextBox fails when its text is replaced while some of it is selected, so the
+		/// selection goes first.
+		/// </summary>
+		private void SetText(string text)
+		{
+			txtOutput.Select(0, 0);
+			txtOutput.Text = text;
 		}
 
 		private void TscboBuffersSelectedIndexChanged(object sender, EventArgs e)

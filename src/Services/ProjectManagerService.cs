@@ -551,9 +551,9 @@ namespace Essential.Editor.Services
             if (Path.IsPathRooted(filePath)) {
                 FileInfo info = new FileInfo(filePath);
                 DirectoryInfo dir = new DirectoryInfo(Globals.Instance.CurrentProject.LoadFromDirectory);
-                // Strips the project folder prefix plus a backslash; a file outside the project
+                // Strips the project folder prefix plus a separator; a file outside the project
                 // folder keeps its full path and is stored as absolute.
-                return info.FullName.Replace(dir.FullName + "\\", "");
+                return info.FullName.Replace(dir.FullName + Path.DirectorySeparatorChar, "");
             } else {
                 return filePath;
             }
@@ -598,7 +598,7 @@ namespace Essential.Editor.Services
 
             // The editor tab is closed before the file is deleted from disk so an open buffer
             // cannot be saved back over the deleted file.
-            EditSurface.CloseFile(file);
+            EditSurface.CloseFile(BuildAbsolutePath(file));
             string savedFile = file;
 
             if (!Path.IsPathRooted(file)) {
@@ -638,11 +638,10 @@ namespace Essential.Editor.Services
         {
             var essFile = Globals.Instance.ResourceLocator.LocateModel(file) as Essential.Model.Trx.TransformationFile;
             if (essFile != null) {
-                // First throws on an empty namespace list, so the null check after it only guards
-                // a null first element; likewise for the first transformation.
-                var namespaceItem = essFile.Namespaces.First();
+                // A file without a namespace or a transformation gives null.
+                var namespaceItem = essFile.Namespaces.FirstOrDefault();
                 if (namespaceItem != null) {
-                    var transformation = namespaceItem.Transformations.First() as Essential.Model.Trx.Transformation;
+                    var transformation = namespaceItem.Transformations.FirstOrDefault() as Essential.Model.Trx.Transformation;
                     if (transformation != null) {
                         TrxInterpreterSettings settings = new TrxInterpreterSettings();
                         settings.ProjectBasePath = Globals.Instance.CurrentProject.LoadFromDirectory;

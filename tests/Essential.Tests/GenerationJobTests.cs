@@ -68,10 +68,12 @@ namespace Essential.Tests
 			});
 		}
 
-		[Fact]
-		public void AControlFileThatDoesNotParseIsNoTransformation()
+		[Theory]
+		[InlineData("namespace Gen { transformation Main( }")]
+		[InlineData("//Gen.ctl\n//Control file created by ann\n")]
+		public void AControlFileThatDoesNotParseOrHoldsNoTransformationIsNoTransformation(string control)
 		{
-			With(new Dictionary<string, string> { { "Gen.ctl", "namespace Gen { transformation Main( }" } }, (form, bin) =>
+			With(new Dictionary<string, string> { { "Gen.ctl", control } }, (form, bin) =>
 			{
 				RunFromTree(form, "Gen.ctl", "tsApplyTransformation");
 

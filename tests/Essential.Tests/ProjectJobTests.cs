@@ -103,12 +103,19 @@ namespace Essential.Tests
 		public void AddedAndDeletedFilesAgreeInTreeProjectAndDisk()
 		{
 			File.WriteAllText(Path.Combine(Dir, "Extra.meta"), "namespace Extra { }");
-			_form.ProjectService.InsertFileInProject("Extra.meta");
+			// "Add existing file" stores a file of the project folder by its relative path
+			var relative = (string)typeof(ProjectManagerService).GetMethod("BuildRelativePath", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { Path.Combine(Dir, "Extra.meta") });
+			Assert.Equal("Extra.meta", relative);
+			_form.ProjectService.InsertFileInProject(relative);
 			Assert.Contains(ProjectNode.Nodes[0].Nodes.Cast<TreeNode>(), n => n.Text == "Extra.meta");
 			Assert.Contains(EssentialLoader.LoadAndIndex(_project).Content.File, f => f.Path == "Extra.meta");
+			_form.ProjectService.OpenFile("Extra.meta");
+			Ui.Pump();
 
 			_form.ProjectService.DeleteFile("Extra.meta", false);
+			_form.EditSurface.SaveAll();
 
+			Assert.Null(_form.EditSurface.ActiveDocument);
 			Assert.DoesNotContain(ProjectNode.Nodes[0].Nodes.Cast<TreeNode>(), n => n.Text == "Extra.meta");
 			Assert.DoesNotContain(EssentialLoader.LoadAndIndex(_project).Content.File, f => f.Path == "Extra.meta");
 			Assert.False(File.Exists(Path.Combine(Dir, "Extra.meta")));
@@ -199,6 +206,27 @@ namespace Essential.Tests
 			var wrap = Ui.Find<ToolStrip>(output).Single().Items.OfType<ToolStripButton>().Single(b => b.Text == "Toggle Word Wrap");
 			wrap.PerformClick();
 			Assert.True(box.WordWrap);
+		}
+
+		[Fact]
+		public void OutputScrollsToItsLastLineAndIsReplacedWhileSelected()
+		{
+			var output = _form.OutputWindow;
+			var box = Ui.Find<TextBox>(output).Single();
+			output.ActiveSource = EOutputMessageSource.Generation;
+			for (int i = 0; i < 40; i++) output.WriteLine(EOutputMessageSource.Generation, "line {0}", i);
+
+			Ui.Pump();
+			int top = box.GetPositionFromCharIndex(0).Y;
+			int height = box.GetPositionFromCharIndex(box.TextLength).Y - top;
+			output.ScrollToEnd();
+			Ui.Pump();
+			// the text has moved by all but the height that the box shows
+			Assert.InRange(Math.Abs(box.GetPositionFromCharIndex(0).Y - top), height - box.ClientSize.Height, height);
+
+			box.SelectAll();
+			output.Clear();
+			Assert.Equal(string.Empty, box.Text);
 		}
 	}
 }
