@@ -69,19 +69,27 @@ namespace Essential.Tests
 		}
 
 		/// <summary>
-		/// Writes the text into a project file, opens it, puts the caret at the end and presses
-		/// Ctrl+Space as a user does.
+		/// Writes the text into a project file, opens it, puts the caret at the end and selects
+		/// the last selectLength characters.
 		/// </summary>
-		private TextArea Complete(string file, string text, Func<CodeCompletionWindow, int> choose)
+		private TextArea Open(string file, string text, int selectLength = 0)
 		{
 			File.WriteAllText(Path.Combine(_dir, file), text);
 			_form.ProjectService.OpenFile(file);
 			Ui.Pump();
-			var editor = (TextEditorControl)_form.EditSurface.ActiveDocument.Editor;
-			var area = editor.ActiveTextAreaControl.TextArea;
-			area.Select(text.Length, 0);
+			var area = ((TextEditorControl)_form.EditSurface.ActiveDocument.Editor).ActiveTextAreaControl.TextArea;
+			area.Select(text.Length - selectLength, selectLength);
+			return area;
+		}
+
+		/// <summary>
+		/// Opens the file with the text and presses Ctrl+Space at its end as a user does.
+		/// </summary>
+		private TextArea Complete(string file, string text, Func<CodeCompletionWindow, int> choose, int selectLength = 0)
+		{
+			var area = Open(file, text, selectLength);
 			Ui.PressKey(area, Keys.Control | Keys.Space);
-			var window = Ui.Find<CodeCompletionWindow>(editor).Single();
+			var window = Ui.Find<CodeCompletionWindow>((TextEditorControl)_form.EditSurface.ActiveDocument.Editor).Single();
 			window.SelectedIndex = choose(window);
 			Ui.PressKey(area, Keys.Enter);
 			return area;
@@ -166,20 +174,6 @@ namespace Essential.Tests
 			Assert.Contains("Garage", names);
 		}
 
-		/// <summary>
-		/// Opens the file with the text, puts the caret at its end and selects the last
-		/// selectLength characters.
-		/// </summary>
-		private TextArea Open(string file, string text, int selectLength = 0)
-		{
-			File.WriteAllText(Path.Combine(_dir, file), text);
-			_form.ProjectService.OpenFile(file);
-			Ui.Pump();
-			var area = ((TextEditorControl)_form.EditSurface.ActiveDocument.Editor).ActiveTextAreaControl.TextArea;
-			area.Select(text.Length - selectLength, selectLength);
-			return area;
-		}
-
 		[Fact]
 		public void APickAfterTheDotReplacesOnlyTheWordTypedAfterIt()
 		{
@@ -201,11 +195,7 @@ namespace Essential.Tests
 		[Fact]
 		public void APickReplacesTheSelectedPlaceholder()
 		{
-			var area = Open("Garage.ess", "using namespace", "namespace".Length);
-			Ui.PressKey(area, Keys.Control | Keys.Space);
-			var window = Ui.Find<CodeCompletionWindow>((TextEditorControl)_form.EditSurface.ActiveDocument.Editor).Single();
-			window.SelectedIndex = Item("Cars")(window);
-			Ui.PressKey(area, Keys.Enter);
+			var area = Complete("Garage.ess", "using namespace", Item("Cars"), "namespace".Length);
 
 			Assert.Equal("using Cars", area.Text);
 		}
