@@ -223,7 +223,7 @@ namespace Essential.Editor
 				{
 					SourceLocation loc;
 					var ei = hitInfo.Item.Tag as ErrorInformation;
-					if (ei != null)
+					if (ei != null && !(ei is FileErrorInformation))
 					{
 						loc = ei.Location;
 					}
@@ -236,13 +236,14 @@ namespace Essential.Editor
 						}
 						else
 						{
-							throw new InvalidOperationException("no, no");
+							// A row of an exception has no location.
+							return;
 						}
 					}
 
 					// Reported positions are 1-based while the caret is 0-based, hence the minus
-					// one.
-					if (loc != null && Editor != null)
+					// one. The caret moves only in the editor of the error's file.
+					if (loc != null && Editor != null && IsFileOfEditor(loc.FileName))
 					{
 						Editor.ActiveTextAreaControl.Caret.Line = loc.Span.Start.Line - 1;
 						Editor.ActiveTextAreaControl.Caret.Column = loc.Span.Start.Column - 1;

@@ -340,8 +340,10 @@ namespace Essential.Editor.Services
 
                 if (result == DialogResult.Yes)
                 {
-                    // write to disk
+                    // write to disk; a failed write keeps the window and its edits open
                     SaveFile();
+                    if (IsDirty)
+                        return false;
                 }
             }
 
@@ -395,7 +397,7 @@ namespace Essential.Editor.Services
 
                 _textEditor.ActiveTextAreaControl.SelectionManager.SetSelection(loc1, loc2);
 
-                _textEditor.ActiveTextAreaControl.ScrollTo(loc1.Line, loc2.Column);
+                _textEditor.ActiveTextAreaControl.ScrollTo(loc1.Line, loc1.Column);
             }
             catch
             {
@@ -627,7 +629,7 @@ namespace Essential.Editor.Services
             // if only one line calc add size of start line too.
             if (sourceSpan.Start.Line + startLine == sourceSpan.End.Line - endLine)
             {
-                endCol += (sourceSpan.Start.Column + startCol);
+                endCol += sourceSpan.Start.Column;
             }
             else
             {
@@ -651,7 +653,7 @@ namespace Essential.Editor.Services
         {
             // lineStart is the character after the last '\r' before index. For "ab\r\ncd" with
             // index 5 ('d'), lineStart is 3 and col starts at 3.
-            int lineStart = selection.Substring(0, index - 1).LastIndexOf('\r') + 1; // jump newline
+            int lineStart = selection.Substring(0, index).LastIndexOf('\r') + 1; // jump newline
             int col = (index - lineStart) + 1;
 
             // Each '\n' left in the line, such as the one after '\r', is removed from the count.

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Essential.Core;
 using Essential.Core.Naming;
@@ -29,8 +30,8 @@ namespace Essential.Editor.Services
 		/// </summary>
 		Thread lastParsingAction;
 		/// <summary>
-		/// Count of parse requests since the last background parse finished; 1 means none is
-		/// running and this request may start one.
+		/// Count of parse requests since the running background parse started; 0 means none is
+		/// running, so the request that raises it to 1 starts one.
 		/// </summary>
 		int parseRequests = 0;
 
@@ -121,6 +122,7 @@ namespace Essential.Editor.Services
 			{
 				currentParseRequestsValue = ++this.parseRequests;
 				DicFiles[file] = content;
+				DicEditors[file] = editorService;
 			}
 			
 			// Content for this file is dropped right after starting, so DicFiles keeps only text
@@ -138,32 +140,32 @@ namespace Essential.Editor.Services
 		
 		/// <summary>
 		/// Runs on the worker thread; resetting the counter to 0 lets the next request start a
-		/// fresh parse.
+		/// fresh parse, while a follow-up parse keeps it at 1 as the one running.
 		/// </summary>
 		private void ExecutePendingParserRequest(string file, IEditorService editorService)
 		{
-			int pendingParseRequests;
+			string content = null;
             
+			// The newest stored content of the same file is reparsed first, then that of any
+			// other file, each in turn.
 			lock (lockingObject)
 			{
-				pendingParseRequests = this.parseRequests;
-				this.parseRequests = 0;
-			}
-			
-			// Only the newest stored content of the same file is reparsed; queued content for
-			// other files stays in DicFiles unparsed.
-			if (pendingParseRequests > 1)
-			{
-				string content = null;
-				
+				if (!DicFiles.ContainsKey(file) && DicFiles.Count > 0)
+				{
+					file = DicFiles.Keys.First();
+					editorService = DicEditors[file];
+				}
 				if (DicFiles.ContainsKey(file))
 				{
 					content = DicFiles[file];
 					DicFiles.Remove(file);
-
-					ParseFile(file, content, editorService);
 				}
-				return;
+				this.parseRequests = content != null ? 1 : 0;
+			}
+			
+			if (content != null)
+			{
+				ParseFile(file, content, editorService);
 			}
 		}
 		
@@ -172,6 +174,10 @@ namespace Essential.Editor.Services
 		/// Latest unparsed content per file, shared with the worker thread under lockingObject.
 		/// </summary>
 		Dictionary<string, string> DicFiles = new Dictionary<string, string>();
+		/// <summary>
+		/// The editor of each file in DicFiles.
+		/// </summary>
+		Dictionary<string, IEditorService> DicEditors = new Dictionary<string, IEditorService>();
 		
 		private void ParseFile(string fileName, string content, IEditorService editorService)
 		{
@@ -267,24 +273,24 @@ namespace Essential.Editor.Services
 				if (Utils.IsParseableFile(data.FileName))
 				{
 					// Only check if the there are no errors
-					if (!ErrorReporter.HasErrors && saEssential != null)
+					if (!data.ErrorReporter.HasErrors && saEssential != null)
 					{
                         // Check the Essential model
-                        ModelChecker.Check(ParsedFiles, data.FileName, saEssential, ErrorReporter, 
+                        ModelChecker.Check(ParsedFiles, data.FileName, saEssential, data.ErrorReporter, 
 						                   data.ResourceLocator);
 
                         outputElement = saEssential;
 
 					}
-                    else if (!ErrorReporter.HasErrors && saTransformation != null)
+                    else if (!data.ErrorReporter.HasErrors && saTransformation != null)
 					{
                         // Check the Transformation
-                        ModelChecker.CheckTrx(data.FileName, saTransformation, ErrorReporter, data.ResourceLocator);
+                        ModelChecker.CheckTrx(data.FileName, saTransformation, data.ErrorReporter, data.ResourceLocator);
 
                         outputElement = saTransformation;
 
 					}
-                    else if (!ErrorReporter.HasErrors && saGroup != null) {
+                    else if (!data.ErrorReporter.HasErrors && saGroup != null) {
 
                         outputElement = saGroup;
                     }

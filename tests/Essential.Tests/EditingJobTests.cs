@@ -150,9 +150,57 @@ namespace Essential.Tests
 				return area.SelectionColor.ToArgb() == Color.Red.ToArgb();
 			}));
 
+			// a double-click on the row puts the caret at the error, one on an exception's row does nothing
+			var row = list.Items[0].Bounds;
+			area.Select(0, 0);
+			Ui.DoubleClick(list, new Point(row.X + 5, row.Y + row.Height / 2));
+			Assert.Equal(new TextLocation(49, 3), editor.ActiveTextAreaControl.Caret.Position);
+
 			area.Select(at, 6);
 			area.InsertString("5");
 			Assert.True(Ui.WaitFor(() => list.Items.Count == 0));
+			_form.ErrorReporter.ShowError(new InvalidOperationException("boom"));
+			Assert.True(Ui.WaitFor(() => list.Items.Count == 1));
+			Ui.DoubleClick(list, new Point(row.X + 5, row.Y + row.Height / 2));
+		}
+
+		[Fact]
+		public void ASynchronousParseChecksOnTheCallersReporter()
+		{
+			var file = Path.Combine(_dir, "Garage.ess");
+			File.WriteAllText(file, SampleProject.Model.Replace("Doors = 5;", "Doors = \"five\";"));
+			var service = new EssentialParsingService(_form.ErrorReporter, _form.ModelExplorerWindow.ModelExplorerService, Globals.Instance.ResourceLocator);
+			var reporter = new PegErrorReporter();
+
+			service.Parse(file, reporter);
+
+			Assert.Equal(1, reporter.ErrorCount);
+			Assert.False(_form.ErrorReporter.HasErrors);
+		}
+
+		[Fact]
+		public void AFailedSaveOnCloseKeepsTheWindowAndItsEdits()
+		{
+			var window = Open("Cars.meta");
+			EditorOf(window).ActiveTextAreaControl.TextArea.InsertString("//x\n");
+			var path = Path.Combine(_dir, "Cars.meta");
+			File.Delete(path);
+			// a folder in the file's place refuses the write
+			Directory.CreateDirectory(path);
+			try
+			{
+				var captions = Ui.Answer(DialogResult.Yes, DialogResult.OK);
+
+				Assert.False(window.CloseEditor());
+
+				Assert.Equal(new[] { "Modified file", "Error" }, captions);
+				Assert.False(window.IsDisposed);
+				Assert.True(window.IsDirty);
+			}
+			finally
+			{
+				Directory.Delete(path);
+			}
 		}
 
 		[Fact]

@@ -62,6 +62,33 @@ namespace Essential.Tests
 			typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(area, new object[] { new KeyEventArgs(keys) });
 		}
 
+		/// <summary>
+		/// A double-click at a point of a control, as its MouseDoubleClick handlers see it.
+		/// </summary>
+		public static void DoubleClick(Control control, System.Drawing.Point at)
+		{
+			typeof(Control).GetMethod("OnMouseDoubleClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 2, at.X, at.Y, 0) });
+		}
+
+		/// <summary>
+		/// Answers the next message boxes in turn, as a user's clicks would; gives their captions.
+		/// </summary>
+		public static List<string> Answer(params DialogResult[] results)
+		{
+			var captions = new List<string>();
+			var timer = new System.Windows.Forms.Timer { Interval = 50 };
+			timer.Tick += (sender, e) =>
+			{
+				var box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.Visible && f.DialogResult == DialogResult.None);
+				if (box == null) return;
+				captions.Add(box.Text);
+				box.DialogResult = results[captions.Count - 1];
+				if (captions.Count == results.Length) timer.Dispose();
+			};
+			timer.Start();
+			return captions;
+		}
+
 		public static IEnumerable<T> Find<T>(Control root) where T : Control
 		{
 			foreach (Control child in root.Controls)
