@@ -141,7 +141,7 @@ namespace Essential.Editor
 			using (var dialog = new SaveFileDialog { Filter = "Essential Projects (*.essprj)|*.essprj", Title = "New project", DefaultExt = "essprj" })
 			{
 				if (dialog.ShowDialog(this) != DialogResult.OK) return;
-				if (ProjectService.CreateProject(dialog.FileName)) ProjectService.LoadProject(dialog.FileName);
+				ProjectService.CreateProject(dialog.FileName);
 			}
 		}
 

@@ -37,7 +37,7 @@ namespace Essential.Editor.Services
 			tscboBuffers.Items.Add("Errors & Warnings");
 			tscboBuffers.Items.Add("Full Validation");
 			tscboBuffers.Items.Add("Generation");
-			tscboBuffers.SelectedIndex = 0;
+			tscboBuffers.SelectedIndex = SelectItemForCombo(EOutputMessageSource.Application);
 			SetText(_buffers[EOutputMessageSource.Application].ToString());
 			_activeSource = EOutputMessageSource.Application;
 		}

@@ -360,11 +360,13 @@ namespace Essential.Editor.Services
         {
             string outputDir = GetOutputDirectory();
 
-            // The guard compares strings exactly, so it stops only when the output path equals the
-            // model folder character for character. A relative setting is turned into a full path
+            // The guard compares full paths without a trailing separator and ignores case, so any
+            // spelling of the model folder stops it. A relative setting is turned into a full path
             // by GetOutputDirectory; an empty setting resolves to the model folder itself, which
             // this check catches.
-            if (outputDir.Equals(Globals.Instance.CurrentProject.LoadFromDirectory))
+            char[] separators = { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar };
+            if (string.Equals(Path.GetFullPath(outputDir).TrimEnd(separators),
+                Path.GetFullPath(Globals.Instance.CurrentProject.LoadFromDirectory).TrimEnd(separators), StringComparison.OrdinalIgnoreCase))
             {
                 MessageBox.Show(
                     string.Format(

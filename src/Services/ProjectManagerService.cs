@@ -125,10 +125,12 @@ namespace Essential.Editor.Services
             project.SaveProperty(EWellKnownProperties.OutputDirectory, ".\\bin");
             Globals.Instance.CurrentProject = project;
             // LoadFromDirectory and ProjectFilePath must be set before SaveProject, which only
-            // writes when ProjectFilePath is non-null.
+            // writes when ProjectFilePath is non-null, and before LoadTree, which shows the new
+            // project in the tree that CloseProject emptied.
             project.LoadFromDirectory = f.Directory.FullName;
             this.ProjectFilePath = f;
             SaveProject();
+            LoadTree(project);
             return true;
         }
 

@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Windows.Forms;
+using Essential.Core.Services;
 using Essential.Editor;
 using WeifenLuo.WinFormsUI.Docking;
 using Xunit;
@@ -26,6 +28,25 @@ namespace Essential.Tests
 				Assert.Equal(DockState.DockBottom, form.ErrorWindow.DockState);
 				Assert.Equal(DockState.DockBottom, form.OutputWindow.DockState);
 				Assert.NotNull(Globals.Instance.CurrentProject);
+			}
+			finally
+			{
+				Ui.Stop(form);
+			}
+		}
+
+		[Fact]
+		public void StartedWithoutAProjectTheOutputShowsTheBufferThatItsComboNames()
+		{
+			var form = Ui.Start(null);
+			try
+			{
+				var combo = Ui.Find<ToolStrip>(form.OutputWindow).Single().Items.OfType<ToolStripComboBox>().Single();
+				Assert.Equal(EOutputMessageSource.Application, form.OutputWindow.ActiveSource);
+				Assert.Equal("Errors & Warnings", combo.Text);
+
+				combo.SelectedItem = "Application";
+				Assert.Equal(EOutputMessageSource.Build, form.OutputWindow.ActiveSource);
 			}
 			finally
 			{

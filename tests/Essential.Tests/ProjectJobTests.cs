@@ -50,7 +50,6 @@ namespace Essential.Tests
 			var path = Path.Combine(TestFiles.NewFolder(), "Fresh.essprj");
 
 			Assert.True(_form.ProjectService.CreateProject(path));
-			Assert.True(_form.ProjectService.LoadProject(path));
 
 			var saved = EssentialLoader.LoadAndIndex(path);
 			Assert.Equal("Fresh", saved.Name);
@@ -157,11 +156,23 @@ namespace Essential.Tests
 				row.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text));
 
 			row.Selected = true;
-			typeof(Control).GetMethod("OnMouseDoubleClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(list, new object[] { new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0) });
+			Ui.DoubleClick(list, System.Drawing.Point.Empty);
 			Ui.Pump();
 			var caret = ((ICSharpCode.TextEditor.TextEditorControl)_form.EditSurface.ActiveDocument.Editor).ActiveTextAreaControl.Caret;
 			Assert.Equal(2, caret.Line);
 			Assert.Equal(2, caret.Column);
+		}
+
+		[Fact]
+		public void ClearAllRefusesTheModelFolderWrittenWithATrailingSeparator()
+		{
+			Globals.Instance.CurrentProject.SaveProperty(EWellKnownProperties.OutputDirectory, Dir + Path.DirectorySeparatorChar);
+			var captions = Ui.Answer(DialogResult.OK);
+
+			MenuItem("tsClearAllOutput").PerformClick();
+
+			Assert.Equal(new[] { "Not so fast boy/girl!" }, captions);
+			Assert.True(File.Exists(Path.Combine(Dir, "Cars.meta")));
 		}
 
 		[Fact]
