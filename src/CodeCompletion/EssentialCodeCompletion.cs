@@ -354,9 +354,7 @@ namespace Essential.Editor.CodeCompletion
 		}
 
 		/// <summary>
-		/// Counts occurrences of ch from index 1 on. A match at offset 0 returns 0 and ends the
-		/// loop, so a brace as the very first character is never counted, and neither are any
-		/// braces after it.
+		/// Counts occurrences of ch, a brace as the very first character included.
 		/// </summary>
 		private static int CountScopes(string previousText, char ch)
 		{
@@ -365,7 +363,7 @@ namespace Essential.Editor.CodeCompletion
 			do
 			{
 				currentLBrace = previousText.IndexOf(ch, currentLBrace);
-				if (currentLBrace > 0)
+				if (currentLBrace >= 0)
 				{
 					lBraceCount++;
 					currentLBrace++;
@@ -381,7 +379,7 @@ namespace Essential.Editor.CodeCompletion
 
 		public static string GetSecondLastToken(string previousText)
 		{
-			return GetPreviousTokens(previousText, 2, 1).Trim();
+			return GetPreviousTokens(previousText, 1, 1).Trim();
 		}
 
 		public static bool AfterClassKeywork(string previousText)
@@ -457,7 +455,7 @@ namespace Essential.Editor.CodeCompletion
 			if (index < 0)
 				index = 0;
 			sb.Append(" ");
-			while (index < tokens.Length)
+			while (index < tokens.Length - offset)
 			{
 				sb.Append(tokens[index]);
 				sb.Append(" ");

@@ -417,8 +417,7 @@ namespace Essential.Editor.CodeCompletion
         }
 
         /// <summary>
-        /// Counts occurrences of ch, but a match at index 0 ends the loop uncounted, so a brace as
-        /// the very first character is ignored.
+        /// Counts occurrences of ch, a match at index 0 included.
         /// </summary>
         private static int CountScopes(string previousText, char ch)
         {
@@ -427,7 +426,7 @@ namespace Essential.Editor.CodeCompletion
             do
             {
                 startIndex = previousText.IndexOf(ch, startIndex);
-                if (startIndex > 0)
+                if (startIndex >= 0)
                 {
                     count++;
                     startIndex++;
@@ -444,7 +443,7 @@ namespace Essential.Editor.CodeCompletion
 
         public static string GetSecondLastToken(string previousText)
         {
-            return GetPreviousTokens(previousText, 2, 1).Trim();
+            return GetPreviousTokens(previousText, 1, 1).Trim();
         }
         public static bool AfterClassKeywork(string previousText)
         {
@@ -508,7 +507,7 @@ namespace Essential.Editor.CodeCompletion
             builder.Append(" ");
             // The surrounding spaces let callers match whole tokens with Contains(" class ") and
             // similar checks.
-            for (; startFrom < pieces.Length; startFrom++)
+            for (; startFrom < pieces.Length - offset; startFrom++)
             {
                 builder.Append(pieces[startFrom]);
                 builder.Append(" ");

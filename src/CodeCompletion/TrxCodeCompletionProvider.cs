@@ -307,11 +307,9 @@ namespace Essential.Editor.CodeCompletion
             int index = 0;
             do
             {
-                // IndexOf returns -1 when the character is absent, which ends the loop; a match at
-                // offset 0 also reads as "not found" and stops counting, so a brace as the very
-                // first character of the text is never counted.
+                // IndexOf returns -1 when the character is absent, which ends the loop.
                 index = previousText.IndexOf(ch, index);
-                if (index > 0)
+                if (index >= 0)
                 {
                     count++;
                     index++;
@@ -327,7 +325,7 @@ namespace Essential.Editor.CodeCompletion
 
         public static string GetSecondLastToken(string previousText)
         {
-            return GetPreviousTokens(previousText, 2, 1).Trim();
+            return GetPreviousTokens(previousText, 1, 1).Trim();
         }
 
         public static bool AfterTransformationKeywork(string previousText)
@@ -398,8 +396,8 @@ namespace Essential.Editor.CodeCompletion
             StringBuilder sb = new StringBuilder(64);
             string[] tokens = previousText.Trim().Split(new[] { ' ', '\t', '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
             // Takes the last tokenCount tokens after skipping the final offset tokens; with 5
-            // tokens, tokenCount 2 and offset 1 the start index is 2, and the loop still runs to
-            // the end, so the last token is included as well.
+            // tokens, tokenCount 2 and offset 1 the start index is 2 and the loop stops before the
+            // last token.
             int startIndex = tokens.Length - tokenCount - offset;
 
             if (startIndex < 0)
@@ -409,7 +407,7 @@ namespace Essential.Editor.CodeCompletion
             // keyword with Contains(" transformation ") without matching it inside a longer
             // identifier.
             sb.Append(" ");
-            for (int i = startIndex; i < tokens.Length; i++)
+            for (int i = startIndex; i < tokens.Length - offset; i++)
             {
                 sb.Append(tokens[i]);
                 sb.Append(" ");
