@@ -10,13 +10,15 @@ namespace Essential.Editor.Services
 	internal class UpdateCheck
 	{
 		/// <summary>
-		/// Runs the check on its own thread so the network round trip never blocks the caller. Only
-		/// a failure to create or start the thread is caught here.
+		/// Runs the check on its own background thread so the network round trip never blocks the
+		/// caller nor keeps the program alive. Only a failure to create or start the thread is
+		/// caught here.
 		/// </summary>
 		internal static void CheckUpdated()
 		{
 			try {
 				System.Threading.Thread t = new System.Threading.Thread(CheckUpdated2);
+				t.IsBackground = true;
 				t.Start();
 			} catch { }
 		}
@@ -33,12 +35,12 @@ namespace Essential.Editor.Services
 
 				StringBuilder sb = new StringBuilder();
 				sb.AppendFormat("Product=Essential&");
-				sb.AppendFormat("Version={0}&", AssemblyFileVersion);
+				sb.AppendFormat("Version={0}&", Uri.EscapeDataString(AssemblyFileVersion));
 				// The UTC time is formatted with the current culture, so its text varies between
-				// machines.
-				sb.AppendFormat("Timestamp={0}&", DateTime.Now.ToUniversalTime() );
-				sb.AppendFormat("User={0}&", UserId);
-				sb.AppendFormat("Hostname={0}\n", Hostname);
+				// machines. Each value is URL-encoded as the form content type asks.
+				sb.AppendFormat("Timestamp={0}&", Uri.EscapeDataString(DateTime.Now.ToUniversalTime().ToString()));
+				sb.AppendFormat("User={0}&", Uri.EscapeDataString(UserId));
+				sb.AppendFormat("Hostname={0}", Uri.EscapeDataString(Hostname));
 				string s = sb.ToString();
 				byte[] bytes = Encoding.UTF8.GetBytes(s);
 				req.ContentType = "application/x-www-form-urlencoded";
@@ -85,7 +87,7 @@ namespace Essential.Editor.Services
 		internal static string Ip {
 			get {
 				IPAddress[] ips = Dns.GetHostAddresses("");
-				return Dns.GetHostAddresses("localhost")[0].ToString();
+				return ips[0].ToString();
 			}
 		}
 	}
