@@ -123,6 +123,7 @@ namespace Essential.Editor.Services
 				currentParseRequestsValue = ++this.parseRequests;
 				DicFiles[file] = content;
 				DicEditors[file] = editorService;
+				lastRequestedFile = file;
 			}
 			
 			// Content for this file is dropped right after starting, so DicFiles keeps only text
@@ -146,13 +147,13 @@ namespace Essential.Editor.Services
 		{
 			string content = null;
             
-			// The newest stored content of the same file is reparsed first, then that of any
-			// other file, each in turn.
+			// The newest stored content of each file is reparsed in turn, that of the file asked
+			// for last at the end, so its errors and model are the ones left shown.
 			lock (lockingObject)
 			{
-				if (!DicFiles.ContainsKey(file) && DicFiles.Count > 0)
+				if (DicFiles.Count > 0)
 				{
-					file = DicFiles.Keys.First();
+					file = DicFiles.Keys.FirstOrDefault(f => f != lastRequestedFile) ?? lastRequestedFile;
 					editorService = DicEditors[file];
 				}
 				if (DicFiles.ContainsKey(file))
@@ -178,6 +179,7 @@ namespace Essential.Editor.Services
 		/// The editor of each file in DicFiles.
 		/// </summary>
 		Dictionary<string, IEditorService> DicEditors = new Dictionary<string, IEditorService>();
+		string lastRequestedFile;
 		
 		private void ParseFile(string fileName, string content, IEditorService editorService)
 		{

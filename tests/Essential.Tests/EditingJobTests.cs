@@ -209,7 +209,6 @@ namespace Essential.Tests
 			File.WriteAllText(Path.Combine(_dir, "Garage.ess"), SampleProject.Model.Replace("Doors = 5;", "Doors = \"five\";"));
 			var explorer = _form.ModelExplorerWindow.ModelExplorerService;
 			var list = _form.ErrorWindow.ErrorListView;
-			// a parse requested while another file's parse runs is dropped: each open waits for the last
 			Open("Cars.meta");
 			Assert.True(Ui.WaitFor(() => explorer.Nodes.Count == 1));
 			Ui.Pump(400);
