@@ -152,8 +152,9 @@ namespace Essential.Tests
 
 			// a double-click on the row puts the caret at the error, one on an exception's row does nothing
 			var row = list.Items[0].Bounds;
+			var onRow = new Point(row.X + 5, row.Y + row.Height / 2);
 			area.Select(0, 0);
-			Ui.DoubleClick(list, new Point(row.X + 5, row.Y + row.Height / 2));
+			Ui.DoubleClick(list, onRow);
 			Assert.Equal(new TextLocation(49, 3), editor.ActiveTextAreaControl.Caret.Position);
 
 			area.Select(at, 6);
@@ -161,7 +162,7 @@ namespace Essential.Tests
 			Assert.True(Ui.WaitFor(() => list.Items.Count == 0));
 			_form.ErrorReporter.ShowError(new InvalidOperationException("boom"));
 			Assert.True(Ui.WaitFor(() => list.Items.Count == 1));
-			Ui.DoubleClick(list, new Point(row.X + 5, row.Y + row.Height / 2));
+			Ui.DoubleClick(list, onRow);
 		}
 
 		[Fact]
