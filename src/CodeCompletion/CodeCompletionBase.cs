@@ -20,7 +20,6 @@ namespace Essential.Editor.CodeCompletion
                 {
                     codeCompletionWindow.Closed -= CodeCompletion_Closed;
                     codeCompletionWindow.Dispose();
-                    codeCompletionWindow = null;
                 }
             }
         }

@@ -216,7 +216,6 @@ namespace Essential.Editor.CodeCompletion
 
 				case EEssentialContext.IdContext:
 				default:
-					completionData.AddRange(new CompletionData[0]);
 					break;
 			}
 
@@ -491,8 +490,7 @@ namespace Essential.Editor.CodeCompletion
 			int lBraceSoFar = CountScopes(previousText, '{');
 			int rBraceSoFar = CountScopes(previousText, '}');
 
-			var result = (lBraceSoFar - rBraceSoFar == level);
-			return result;
+			return lBraceSoFar - rBraceSoFar == level;
 		}
 		private static void EnlistUsedProperties(IList<string> usedProperties, string textBlock)
 		{
@@ -527,8 +525,7 @@ namespace Essential.Editor.CodeCompletion
 			}
 
 			var completionList = new List<CompletionData>();
-			var ip = type.TypeDefinitions;
-			foreach (var p in ip)
+			foreach (var p in type.TypeDefinitions)
 			{
 				if (!existing.ContainsKey(p.Name))
 				{
@@ -590,8 +587,7 @@ namespace Essential.Editor.CodeCompletion
 				return string.Empty;
 
 			var defaultProperties = new StringBuilder();
-			var ip = typeInstanceType.TypeDefinitions;
-			foreach (var p in ip)
+			foreach (var p in typeInstanceType.TypeDefinitions)
 			{
 				// Strings default to "", bools to false and anything else to "value". Multi-valued
 				// properties always get "ref".

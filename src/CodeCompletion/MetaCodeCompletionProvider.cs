@@ -104,8 +104,6 @@ namespace Essential.Editor.CodeCompletion
 
             textArea.InsertString(textToInsert);
 
-            var toReturn = true;
-
             // Either value -1 means the template has no placeholder to select.
             if (selectStartColumn != -1 && selectLength != -1)
             {
@@ -120,7 +118,7 @@ namespace Essential.Editor.CodeCompletion
                 textArea.Caret.UpdateCaretPosition();
             }
 
-            return toReturn;
+            return true;
         }
 
         public ICompletionData[] GenerateCompletionData(string fileName, TextArea textArea, char charTyped)
@@ -128,29 +126,29 @@ namespace Essential.Editor.CodeCompletion
             // Context is inferred only from text before the caret.
             var previousText = textArea.Document.GetText(0, textArea.Caret.Offset);
 
-            var ctx = InferCurrentContext(charTyped, previousText);
+            var context = InferCurrentContext(charTyped, previousText);
 
-            var context = new List<CompletionData>();
-            switch (ctx)
+            var completionData = new List<CompletionData>();
+            switch (context)
             {
                 case EMetaContext.InitialContext:
-                    context.AddRange(new[]{
+                    completionData.AddRange(new[]{
                         new CompletionData("using", 4, "Imports definitions from a namespace.", SymbolTypeUsingKeyword),
                         new CompletionData("extends", 4, "Extends a predefined model. Reuses all the definitions in the namespace.", SymbolTypeExtendsKeyword),
                         new CompletionData("namespace", 4, "Defines a namespace for definitions", SymbolTypeNamespaceKeyword)      
                     });
                     break;
                 case EMetaContext.NameSpaceContext:
-                    context.AddRange(GetAvailableNamespaces());
+                    completionData.AddRange(GetAvailableNamespaces());
                     break;
                 case EMetaContext.ClassContext:
-                    context.AddRange(new[]{
+                    completionData.AddRange(new[]{
                         new CompletionData("class", 4, "Defines a new class", SymbolTypeClassKeyword),
                         new CompletionData("enum", 4, "Defines a new enumeration", SymbolTypeEnumKeyword)
                     });
                     break;
                 case EMetaContext.PropertyDeclarationContext:
-                    context.AddRange(new[]{
+                    completionData.AddRange(new[]{
                         new CompletionData("string", 2, "String primitive type.", SymbolTypePrimitiveType),
                         new CompletionData("bool", 2, "Bool primitive type.", SymbolTypePrimitiveType),
                         new CompletionData("composition", 4, "Composition keyword.", SymbolTypeComposition),
@@ -160,22 +158,15 @@ namespace Essential.Editor.CodeCompletion
                         new CompletionData("long", 2, "Long primitive type.", SymbolTypePrimitiveType),
                         new CompletionData("List<", 2, "List keyworkd.", SymbolTypeListType)
                     });
-                    context.AddRange(GetLocalClassTypes(previousText));
+                    completionData.AddRange(GetLocalClassTypes(previousText));
                     break;
                 case EMetaContext.IdContext:
-                    context.AddRange(new CompletionData[]
-                    {
-                    });
                     break;
                 default:
-                    context.AddRange(new CompletionData[]
-                                     {
-                    });
                     break;
             }
 
-            var data = context.ToArray();
-            return data;
+            return completionData.ToArray();
         }
 
         

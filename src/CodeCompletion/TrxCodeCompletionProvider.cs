@@ -93,7 +93,6 @@ namespace Essential.Editor.CodeCompletion
 
             string textToIns = CreateSnippetToInsert(data, previousText, identation, out selectStartColumn, out selectLength, out lineOffset);
             textArea.InsertString(textToIns);
-            bool ret = true;
             // Snippets with no placeholder keep -1 in both values and leave the caret right after
             // the inserted text.
             if (selectStartColumn != -1 && selectLength != -1)
@@ -108,7 +107,7 @@ namespace Essential.Editor.CodeCompletion
                 textArea.Caret.UpdateCaretPosition();
             }
 
-            return ret;
+            return true;
         }
 
         #endregion ICompletionDataProvider
@@ -166,13 +165,10 @@ namespace Essential.Editor.CodeCompletion
                     break;
 
                 default:
-                    dataList.AddRange(new CompletionData[] {});
                     break;
             }
 
-            ICompletionData[] keywordData = dataList.ToArray();
-
-            return keywordData;
+            return dataList.ToArray();
         }
 
         private string CreateSnippetToInsert(ICompletionData data, string previousText, string identation, out int selectStartColumn, out int selectLength, out int lineOffset)
@@ -293,12 +289,12 @@ namespace Essential.Editor.CodeCompletion
             // The difference between opening and closing braces before the caret is the nesting
             // depth: 0 or less is global, 1 is inside a namespace, 2 or more is inside a
             // transformation body or a nested block.
-            int closingScopeCount = bracketOpenCount - bracketCloseCount;
+            int scopeDepth = bracketOpenCount - bracketCloseCount;
 
-            if (closingScopeCount <= 0)
+            if (scopeDepth <= 0)
                 return ETrxScope.Global;
 
-            return closingScopeCount == 1 ? ETrxScope.Namespace : ETrxScope.Transformation;
+            return scopeDepth == 1 ? ETrxScope.Namespace : ETrxScope.Transformation;
         }
 
         private static int CountScopes(string previousText, char ch)
@@ -481,7 +477,6 @@ namespace Essential.Editor.CodeCompletion
 
                 string trxName = m.Groups["name"].Value;
 
-                bool isM2M = (m.Groups["m2m"].Value == "m2m");
                 string currentNamespace = LocateCurrentNamespace(previousText);
                 IList<TransformationDef> refs = _resourceLocator.LocateModelElementByName<TransformationDef>(trxName, new List<string> { currentNamespace });
                 // A missing or ambiguous name, meaning zero or several matches, returns null, and
@@ -528,11 +523,9 @@ namespace Essential.Editor.CodeCompletion
 
         private static IEnumerable<CompletionData> GetInstancesCompletionData(IEnumerable<Instance> instances, int imageIndex)
         {
-            Dictionary<string, string> usedTypes = new Dictionary<string, string>();
             IList<CompletionData> completionDataCol = new List<CompletionData>();
             foreach (Instance instance in instances)
             {
-                usedTypes[instance.Name] = null;
                 CompletionData data = new CompletionData(instance.Name, imageIndex, string.Format(CultureInfo.InvariantCulture, "{0}", instance.ElementInfo.FullQualifiedName), SymbolInstance);
 
                 completionDataCol.Add(data);
@@ -567,7 +560,7 @@ namespace Essential.Editor.CodeCompletion
 
             ICompositeType type = _resourceLocator.CompositeTypeProvider.GetType(types[0]);
 
-            if (ReferenceEquals(type, null))
+            if (type == null)
                 return string.Empty;
 
             StringBuilder builder = new StringBuilder();
