@@ -17,7 +17,7 @@ namespace Essential.Editor.Services.FoldingStrategies
             try
             {
                 var stack = new Stack<int>();
-                int startOffset = 0;
+                int startLine = 0;
                 for (int i = 0; i < document.TotalNumberOfLines; i++)
                 {
                     var text = document.GetText(document.GetLineSegment(i));
@@ -27,19 +27,19 @@ namespace Essential.Editor.Services.FoldingStrategies
                     {
                         if (text[column] == '{')
                         {
-                            startOffset = i;
-                            stack.Push(startOffset);
+                            startLine = i;
+                            stack.Push(startLine);
                         }
                         if (text[column] == '}' && stack.Count > 0)
                         {
-                            startOffset = stack.Pop();
+                            startLine = stack.Pop();
                             // A block opened and closed on one line adds no fold, so one-line
                             // blocks never fold.
-                            if (startOffset != i)
+                            if (startLine != i)
                             {
                                 // The fold starts at the end of the opening line and ends at the
                                 // column of its closing brace.
-                                foldings.Add(new FoldMarker(document, startOffset, document.GetLineSegment(startOffset).Length, i, column));
+                                foldings.Add(new FoldMarker(document, startLine, document.GetLineSegment(startLine).Length, i, column));
                             }
                         }
                     }

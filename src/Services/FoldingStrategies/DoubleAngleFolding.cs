@@ -14,32 +14,32 @@ namespace Essential.Editor.Services.FoldingStrategies
         {
             var foldings = new List<FoldMarker>();
             var stack = new Stack<int>();
-            int startOffset = 0;
+            int startLine = 0;
             for (int i = 0; i < document.TotalNumberOfLines; i++)
             {
                 var text = document.GetText(document.GetLineSegment(i));
 
                 if (text.Trim().Contains("<<"))
                 {
-                    startOffset = i;
-                    stack.Push(startOffset);
+                    startLine = i;
+                    stack.Push(startLine);
                 }
                 if (text.Trim().Contains(">>"))
                 {
                     // Ordinal comparison keeps the column a plain character match, independent of
                     // culture rules.
-                    int endOffset = text.IndexOf(">>", StringComparison.Ordinal);
+                    int endColumn = text.IndexOf(">>", StringComparison.Ordinal);
                     if (stack.Count > 0)
                     {
-                        startOffset = stack.Pop();
+                        startLine = stack.Pop();
                         // A line holding both tokens pops its entry without adding a fold, so
                         // single-line pairs stay unfolded.
                         if (!(text.Contains("<<") && text.Contains(">>")))
                         {
                             // For example, "<<" on line 3 and ">>" at column 4 of line 7 folds
                             // from the end of line 3 to line 7, column 4.
-                            foldings.Add(new FoldMarker(document, startOffset, document.GetLineSegment(startOffset).Length,
-                                                        i, endOffset));
+                            foldings.Add(new FoldMarker(document, startLine, document.GetLineSegment(startLine).Length,
+                                                        i, endColumn));
                         }
                     }
                 }
