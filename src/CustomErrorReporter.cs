@@ -57,10 +57,9 @@ namespace Essential.Editor
 				// The predicate matches every marker, so all underlines go, not only those from
 				// the last parse.
 				Editor.Document.MarkerStrategy.RemoveAll(e => true);
-				var s = new ICSharpCode.TextEditor.TextAreaUpdate(ICSharpCode.TextEditor.TextAreaUpdateType.WholeTextArea);
 				// Markers are removed without a redraw, so the whole area is repainted to erase
 				// old underlines.
-				Editor.Document.RequestUpdate(s);
+				Editor.Document.RequestUpdate(new ICSharpCode.TextEditor.TextAreaUpdate(ICSharpCode.TextEditor.TextAreaUpdateType.WholeTextArea));
 			}
 		}
 

@@ -179,9 +179,8 @@ namespace Essential.Editor.Services
             if (tabEditor.SelectedTab == tabObjectView)
             {
                 // load current model
-                ObjectEditor oe = this.objectEditor;
-                ((IObjectEditor)oe).ResourceLocator = Globals.Instance.ResourceLocator;
-                ((IObjectEditor)oe).EditModel(Globals.Instance.ResourceLocator.LocateModel(FilePath));
+                objectEditor.ResourceLocator = Globals.Instance.ResourceLocator;
+                objectEditor.EditModel(Globals.Instance.ResourceLocator.LocateModel(FilePath));
             }
         }
 
@@ -443,7 +442,7 @@ namespace Essential.Editor.Services
             _textEditor.ActiveTextAreaControl.TextArea.KeyDown += (sender, e) =>
             {
                 // "."
-                if (e.KeyValue == 190 || (e.Control && e.KeyCode == Keys.Space))
+                if (e.KeyCode == Keys.OemPeriod || (e.Control && e.KeyCode == Keys.Space))
                 {
                     // Ctrl+Space is suppressed so no space is inserted.
                     if (e.KeyCode == Keys.Space)

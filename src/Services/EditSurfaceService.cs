@@ -53,9 +53,7 @@ namespace Essential.Editor.Services
 		{
 			get
 			{
-				DocumentWindow editor = rootPanel.ActiveDocument as DocumentWindow;
-				if (editor != null) return editor;
-				return null;
+				return rootPanel.ActiveDocument as DocumentWindow;
 			}
 		}
 
@@ -198,15 +196,15 @@ namespace Essential.Editor.Services
 			if (editor.IsDirty) {
 
 				//Change the text to the document
-				Form x = editor as Form;
-				if (!x.Text.EndsWith("*", StringComparison.Ordinal))
-					x.Text = x.Text+"*";
+				Form form = editor as Form;
+				if (!form.Text.EndsWith("*", StringComparison.Ordinal))
+					form.Text = form.Text+"*";
 			}
 			else {
 				//Remove text changes
-				Form x = editor as Form;
-				if (x.Text.EndsWith("*", StringComparison.Ordinal))
-					x.Text = x.Text.TrimEnd('*');
+				Form form = editor as Form;
+				if (form.Text.EndsWith("*", StringComparison.Ordinal))
+					form.Text = form.Text.TrimEnd('*');
 			}
 		}
 
@@ -227,10 +225,10 @@ namespace Essential.Editor.Services
 			List<string> openEditors = new List<string>();
 			openEditors.AddRange(Editors.Keys);
 
-			foreach (string fi in openEditors)
+			foreach (string openEditor in openEditors)
 			{
 				// Non-short-circuit &= so every editor is asked to close even after one refuses.
-				result &= CloseFile(fi);
+				result &= CloseFile(openEditor);
 			}
 
 			foreach (Form form in OtherForms.Values)
@@ -248,11 +246,11 @@ namespace Essential.Editor.Services
 			List<string> openEditors = new List<string>();
 			openEditors.AddRange(Editors.Keys);
 
-			foreach (string fi in openEditors)
+			foreach (string openEditor in openEditors)
 			{
-				if (fi != filepath)
+				if (openEditor != filepath)
 				{
-					result &= CloseFile(fi);
+					result &= CloseFile(openEditor);
 				}
 			}
 

@@ -83,13 +83,11 @@ namespace Essential.Editor.Services
 			
 			IParser2 parser = GetParserToUse(file);
 
-			IErrorReporter tmpReporter = errorReporter != null ? errorReporter : ErrorReporter;
-
 			ParseInformation data = new ParseInformation();
 			data.Parser = parser;
 			data.FileName = file;
 			data.Input = content;
-			data.ErrorReporter = tmpReporter;
+			data.ErrorReporter = errorReporter ?? ErrorReporter;
 			data.ModelExplorer = ModelExplorer;
 			data.EditorService = null; // no available editor to decorate
 			data.ResourceLocator = this.ResourceLocator;
@@ -206,7 +204,7 @@ namespace Essential.Editor.Services
 		private void WorkingParser(object obj)
 		{
 			ParseInformation data = (ParseInformation)obj;
-			EssentialFile essentialFile = DoParsingWork(data) as EssentialFile;
+			DoParsingWork(data);
 			
 			// Delay before checking for queued requests so rapid typing is coalesced into one
 			// follow-up parse.
@@ -309,12 +307,7 @@ namespace Essential.Editor.Services
 				// Reflection and similar wrappers hide the real cause, so the inner exception is
 				// reported before the outer one.
 				if (ex.InnerException != null) {
-					EssentialRuntimeException revEx = ex.InnerException as EssentialRuntimeException;
-					if (revEx != null) {
-						((CustomErrorReporter)data.ErrorReporter).ShowError(revEx);
-					} else {
-						((CustomErrorReporter)data.ErrorReporter).ShowError(ex.InnerException);
-					}
+					((CustomErrorReporter)data.ErrorReporter).ShowError(ex.InnerException);
 				}
 
 				((CustomErrorReporter)data.ErrorReporter).ShowError(ex);

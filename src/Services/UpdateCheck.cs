@@ -17,13 +17,13 @@ namespace Essential.Editor.Services
 		internal static void CheckUpdated()
 		{
 			try {
-				System.Threading.Thread t = new System.Threading.Thread(CheckUpdated2);
+				System.Threading.Thread t = new System.Threading.Thread(PostCheckRequest);
 				t.IsBackground = true;
 				t.Start();
 			} catch { }
 		}
 
-        internal static void CheckUpdated2()
+        internal static void PostCheckRequest()
 		{
 			// Every failure is swallowed. On a worker thread, an unhandled exception would
 			// otherwise end the whole process.
@@ -41,8 +41,7 @@ namespace Essential.Editor.Services
 				sb.AppendFormat("Timestamp={0}&", Uri.EscapeDataString(DateTime.Now.ToUniversalTime().ToString()));
 				sb.AppendFormat("User={0}&", Uri.EscapeDataString(UserId));
 				sb.AppendFormat("Hostname={0}", Uri.EscapeDataString(Hostname));
-				string s = sb.ToString();
-				byte[] bytes = Encoding.UTF8.GetBytes(s);
+				byte[] bytes = Encoding.UTF8.GetBytes(sb.ToString());
 				req.ContentType = "application/x-www-form-urlencoded";
 				// The length counts UTF-8 bytes, not characters; for example "é" adds 2.
 				req.ContentLength = bytes.Length;
@@ -54,7 +53,7 @@ namespace Essential.Editor.Services
 				using (WebResponse resp = req.GetResponse()) {
 					using (Stream respSt = resp.GetResponseStream()) {
 						using (StreamReader sr = new StreamReader(respSt)) {
-							string res = sr.ReadToEnd();
+							sr.ReadToEnd();
 						}
 					}
 				}
