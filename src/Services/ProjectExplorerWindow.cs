@@ -132,9 +132,7 @@ namespace Essential.Editor.Services
 
             if (node != null && node.Tag != null)
             {
-                object tag = node.Tag;
-
-                File file = tag as File;
+                File file = node.Tag as File;
                 if (file != null)
                 {
                     ProjectService.OpenFile(file.Path);

@@ -143,7 +143,7 @@ namespace Essential.Editor.Services
 
         public bool LoadProject()
         {
-            bool b = false;
+            bool loaded = false;
             Clear();
             OpenFileDialog ofd = new OpenFileDialog();
             if(!String.IsNullOrEmpty(_lastOpenFolder))
@@ -158,13 +158,13 @@ namespace Essential.Editor.Services
             ofd.Title = "Select project for opening:";
             if ((System.Windows.Forms.DialogResult.OK == ofd.ShowDialog()))
             {
-                b = LoadProject(ofd.FileName);
-                if(b) 
+                loaded = LoadProject(ofd.FileName);
+                if(loaded) 
                 {
                     _lastOpenFolder = Path.GetDirectoryName(ofd.FileName);
                 }
             }
-            return b;
+            return loaded;
         }
         
         public bool LoadProject(string filePath)
@@ -244,65 +244,65 @@ namespace Essential.Editor.Services
             // Extensions are compared case-insensitively here, but LoadTree sorts by exact
             // lowercase extensions, so ".META" is validated yet shown outside the Metamodels
             // folder.
-            var mpr = ProjectFiles.Keys.Where(pr => pr.EndsWith(".meta", StringComparison.OrdinalIgnoreCase));
-            var etr = ProjectFiles.Keys.Where(pr => pr.EndsWith(".ess", StringComparison.OrdinalIgnoreCase));
-            var ptr = ProjectFiles.Keys.Where(pr => pr.EndsWith(".stg", StringComparison.OrdinalIgnoreCase) ||
+            var metamodelFiles = ProjectFiles.Keys.Where(pr => pr.EndsWith(".meta", StringComparison.OrdinalIgnoreCase));
+            var modelFiles = ProjectFiles.Keys.Where(pr => pr.EndsWith(".ess", StringComparison.OrdinalIgnoreCase));
+            var templateFiles = ProjectFiles.Keys.Where(pr => pr.EndsWith(".stg", StringComparison.OrdinalIgnoreCase) ||
                                                             pr.EndsWith(".sta", StringComparison.OrdinalIgnoreCase));
-            var trxtr = ProjectFiles.Keys.Where(pr => pr.EndsWith(".mtrx", StringComparison.OrdinalIgnoreCase));
-            var ctr = ProjectFiles.Keys.Where(pr => pr.EndsWith(".ctl", StringComparison.OrdinalIgnoreCase));
+            var transformationFiles = ProjectFiles.Keys.Where(pr => pr.EndsWith(".mtrx", StringComparison.OrdinalIgnoreCase));
+            var controlFiles = ProjectFiles.Keys.Where(pr => pr.EndsWith(".ctl", StringComparison.OrdinalIgnoreCase));
 
             if (Globals.Instance.ResourceLocator != null) Globals.Instance.ResourceLocator.Clear();
 
             // Groups are parsed in order metamodels, models, templates, transformations, control
             // files, presumably so dependencies load before the files that use them.
-            foreach (var item in mpr) {
+            foreach (var item in metamodelFiles) {
                 // Strips the project folder from the full path for display, e.g. "C:\P\a.meta"
                 // with folder "C:\P" gives "\a.meta".
-                string i = item.Replace(ProjectFilePath.Directory.FullName, "");
-                Output.WriteLine(EOutputMessageSource.Parser, "Parsing metamodel file: {0}", i);
+                string relativeName = item.Replace(ProjectFilePath.Directory.FullName, "");
+                Output.WriteLine(EOutputMessageSource.Parser, "Parsing metamodel file: {0}", relativeName);
                 // A null result means parsing failed; details go to ErrorReporter, which is
                 // counted in the summary.
                 var file = Globals.Instance.ResourceLocator.LocateModel(item, ErrorReporter);
                 if (file == null) {
-                    ReportError("Error: file {0} failed during parsing.", i);
+                    ReportError("Error: file {0} failed during parsing.", relativeName);
                 }
             }
-            foreach (var item in etr) {
-                string i = item.Replace(ProjectFilePath.Directory.FullName, "");
-                Output.WriteLine(EOutputMessageSource.Parser, "Parsing model file:     {0}", i);
+            foreach (var item in modelFiles) {
+                string relativeName = item.Replace(ProjectFilePath.Directory.FullName, "");
+                Output.WriteLine(EOutputMessageSource.Parser, "Parsing model file:     {0}", relativeName);
                 var file = Globals.Instance.ResourceLocator.LocateModel(item, ErrorReporter);
                 if (file == null) {
-                    ReportError("Error: file {0} failed during parsing.", i);
+                    ReportError("Error: file {0} failed during parsing.", relativeName);
                 }
             }
-            foreach (var item in ptr) {
-                string i = item.Replace(ProjectFilePath.Directory.FullName, "");
-                Output.WriteLine(EOutputMessageSource.Parser, "Parsing templates file: {0}", i);
+            foreach (var item in templateFiles) {
+                string relativeName = item.Replace(ProjectFilePath.Directory.FullName, "");
+                Output.WriteLine(EOutputMessageSource.Parser, "Parsing templates file: {0}", relativeName);
                 var file = Globals.Instance.ResourceLocator.LocateModel(item, ErrorReporter);
                 if (file == null) {
-                    ReportError("Error: file {0} failed during parsing.", i);
+                    ReportError("Error: file {0} failed during parsing.", relativeName);
                 }
             }
 
-            foreach (var item in trxtr) 
+            foreach (var item in transformationFiles) 
             {
-                string i = item.Replace(ProjectFilePath.Directory.FullName, "");
-                Output.WriteLine(EOutputMessageSource.Parser, "Parsing transformation file: {0}", i);
+                string relativeName = item.Replace(ProjectFilePath.Directory.FullName, "");
+                Output.WriteLine(EOutputMessageSource.Parser, "Parsing transformation file: {0}", relativeName);
                 var file = Globals.Instance.ResourceLocator.LocateModel(item, ErrorReporter);
                 if (file == null) 
                 {
-                    ReportError("Error: file {0} failed during parsing.", i);
+                    ReportError("Error: file {0} failed during parsing.", relativeName);
                 }
             }
 
-            foreach (var item in ctr) 
+            foreach (var item in controlFiles) 
             {
-                string i = item.Replace(ProjectFilePath.Directory.FullName, "");
-                Output.WriteLine(EOutputMessageSource.Parser, "Parsing control file:   {0}", i);
+                string relativeName = item.Replace(ProjectFilePath.Directory.FullName, "");
+                Output.WriteLine(EOutputMessageSource.Parser, "Parsing control file:   {0}", relativeName);
                 var file = Globals.Instance.ResourceLocator.LocateModel(item, ErrorReporter);
                 if (file == null) 
                 {
-                    ReportError("Error: file {0} failed during parsing.", i);
+                    ReportError("Error: file {0} failed during parsing.", relativeName);
                 }
             }
             TimeSpan ts = DateTime.Now - start;
@@ -439,14 +439,14 @@ namespace Essential.Editor.Services
             ControlFiles.SelectedImageKey = "Folder";
             ControlFiles.Tag = null;
 
-            TreeNode OutputWindow = new TreeNode("Output");
-            OutputWindow.ImageKey = "Folder";
-            OutputWindow.SelectedImageKey = "Folder";
+            TreeNode OutputFolder = new TreeNode("Output");
+            OutputFolder.ImageKey = "Folder";
+            OutputFolder.SelectedImageKey = "Folder";
             // The "OUTPUT" tag marks the output node; folder nodes have a null tag and file nodes
             // carry their File entry.
-            OutputWindow.Tag = "OUTPUT";
+            OutputFolder.Tag = "OUTPUT";
 
-            ProjectNode.Nodes.AddRange(new TreeNode[] { Metamodels, Models, Templates, Transformations, ControlFiles, OutputWindow });
+            ProjectNode.Nodes.AddRange(new TreeNode[] { Metamodels, Models, Templates, Transformations, ControlFiles, OutputFolder });
 
             if (essentialProject.Content != null) {
                 foreach (File file in essentialProject.Content.File) {
@@ -541,7 +541,7 @@ namespace Essential.Editor.Services
             ofd.Multiselect = true;
             if (ofd.ShowDialog() == DialogResult.OK) {
                 foreach (string selectedFile in ofd.FileNames) {
-                    InsertFileInProject2(BuildRelativePath(selectedFile));
+                    InsertFileWithoutSaving(BuildRelativePath(selectedFile));
                 }
                 // Saved and reloaded once after all selected files are added rather than per file.
                 SaveProjectAndReloadTree();
@@ -563,11 +563,11 @@ namespace Essential.Editor.Services
 
         public void InsertFileInProject(string fileName)
         {
-            InsertFileInProject2(fileName);
+            InsertFileWithoutSaving(fileName);
             SaveProjectAndReloadTree();
         }
 
-        private void InsertFileInProject2(string fileName)
+        private void InsertFileWithoutSaving(string fileName)
         {
             // Keys added here are the name as given, often relative, while LoadTree stores full
             // paths; the reload that follows rebuilds the dictionary with full paths. Adding a
@@ -638,10 +638,10 @@ namespace Essential.Editor.Services
 
         public ITransformationContext GetTransformationContext(string file)
         {
-            var essFile = Globals.Instance.ResourceLocator.LocateModel(file) as Essential.Model.Trx.TransformationFile;
-            if (essFile != null) {
+            var transformationFile = Globals.Instance.ResourceLocator.LocateModel(file) as Essential.Model.Trx.TransformationFile;
+            if (transformationFile != null) {
                 // A file without a namespace or a transformation gives null.
-                var namespaceItem = essFile.Namespaces.FirstOrDefault();
+                var namespaceItem = transformationFile.Namespaces.FirstOrDefault();
                 if (namespaceItem != null) {
                     var transformation = namespaceItem.Transformations.FirstOrDefault() as Essential.Model.Trx.Transformation;
                     if (transformation != null) {
@@ -736,7 +736,7 @@ namespace Essential.Editor.Services
                         fileNameAndExtension, userName, DateTime.Now, fileNameOnly);
                 case "txt":
                 default:
-                    return string.Format(CultureInfo.InvariantCulture, "");
+                    return string.Empty;
             }
         }
     }
