@@ -20,7 +20,7 @@ namespace Essential.Editor.FindText
         /// <summary>
         /// Builds one pattern and runs it over every project file's current content.
         /// </summary>
-        internal FindResultSet FindText(IProjectManagerService ProjectService)
+        internal FindResultSet FindText(IProjectManagerService projectService)
         {
             FindResultSet result = new FindResultSet();
             RegexOpts = RegexOptions.Compiled;
@@ -42,9 +42,9 @@ namespace Essential.Editor.FindText
                 RegexExp = new Regex(Regex.Escape(this.SearchString), RegexOpts);
             }
            
-            foreach (var file in ProjectService.GetProjectFiles())
+            foreach (var file in projectService.GetProjectFiles())
             {
-                this.FindInFile(file, ProjectService.GetCurrentContentForFile(file), result);
+                this.FindInFile(file, projectService.GetCurrentContentForFile(file), result);
             }
             return result;
         }

@@ -57,8 +57,7 @@ namespace Essential.Editor.FindText
         }
         internal void AddOcurrence(string file, int index, int length)
         {
-            FindOcurrence occurrence = new FindOcurrence(file, index, length);
-            innerList.Add(occurrence);
+            innerList.Add(new FindOcurrence(file, index, length));
         }
     }
 }
